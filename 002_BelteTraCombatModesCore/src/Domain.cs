@@ -4,7 +4,8 @@ public enum GameMode
 {
     Duel,
     Deathmatch,
-    GunGame
+    GunGame,
+    None
 }
 
 public enum Language

@@ -1,16 +1,5 @@
 namespace BelteTra.CombatModes.Core;
 
-/// <summary>Zustand eines Duells.</summary>
-public enum DuelPhase
-{
-    /// <summary>Warten auf die Gegenseite.</summary>
-    Waiting,
-    Preparing,
-    Countdown,
-    Fighting,
-    MatchEnd
-}
-
 /// <summary>
 /// Aktueller Zustand eines Duells zum Anzeigen.
 /// </summary>
