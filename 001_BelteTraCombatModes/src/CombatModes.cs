@@ -155,10 +155,10 @@ namespace BelteTra.CombatModes
         public static bool BlocksDamage => IsHostingDuel && !DuelRules.AllowsDamage(Snapshot, Time.time);
 
         /// <summary>
-        /// The host always plays Stern and the joining player Bow, so both ends agree on sides
+        /// The host always plays Host and the joining player Guest, so both ends agree on sides
         /// without exchanging them.
         /// </summary>
-        public static Side LocalSide => IsHost ? Side.Stern : Side.Bow;
+        public static Side LocalSide => IsHost ? Side.Host : Side.Guest;
 
         public static void Initialize(DuelSettings settings, ArenaSettings arena, string debugPositionKey, bool compatible)
         {
@@ -209,7 +209,7 @@ namespace BelteTra.CombatModes
             Display = null;
             // The arena snapshot needs an arena mode, so a duel lobby falls back to free-for-all;
             // the arena snapshot is not used while Mode is Duel.
-            ArenaSnapshot = ArenaSnapshot.Lobby(mode == GameMode.Duel ? GameMode.FreeForAll : mode);
+            ArenaSnapshot = ArenaSnapshot.Lobby(mode == GameMode.Duel ? GameMode.Deathmatch : mode);
             ArenaDisplay = null;
         }
 
@@ -255,7 +255,7 @@ namespace BelteTra.CombatModes
             LobbyId = CSteamID.Nil;
             Snapshot = DuelSnapshot.Initial;
             Display = null;
-            ArenaSnapshot = ArenaSnapshot.Lobby(GameMode.FreeForAll);
+            ArenaSnapshot = ArenaSnapshot.Lobby(GameMode.Deathmatch);
             ArenaDisplay = null;
         }
     }
@@ -393,7 +393,7 @@ namespace BelteTra.CombatModes.Ui
                     DrawTop(w, width);
                     GUI.Label(new Rect(0f, 380f, width, 200f), HudFormatter.CountdownNumber(Remaining(w)).ToString(), _big);
                     break;
-                case ArenaPhase.Fighting:
+                case ArenaPhase.Playing:
                     DrawTop(w, width);
                     // The scoreboard shows only while Tab is held; a missing keyboard counts as
                     // not pressed.
@@ -607,7 +607,7 @@ namespace BelteTra.CombatModes.Ui
                 _refillUntil = Time.time + 2f;
             }
             _wasAlive = localAlive;
-            if ((screen != CombatScreen.Lobby && screen != CombatScreen.Fighting) || Player.LocalPlayer == null)
+            if ((screen != CombatScreen.Lobby && screen != CombatScreen.Fight) || Player.LocalPlayer == null)
             {
                 LoadoutText = "";
             }

@@ -3,7 +3,7 @@ using BelteTra.CombatModes.Core;
 using BelteTra.CombatModes.Core.Arena;
 using BelteTra.CombatModes.Host;
 using BelteTra.CombatModes.Net;
-using BelteTra.CombatModes.Ui.Lang;
+using static BelteTra.CombatModes.Ui.Lang;
 using Steamworks;
 using UnityEngine;
 

@@ -2,13 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using BelteTra.CombatModes.Core;
 using BelteTra.CombatModes.Net;
-using BelteTra.CombatModes.Ui.Lang;
+using static BelteTra.CombatModes.Ui.Lang;
 using Steamworks;
 using UnityEngine;
-using Arena = BelteTra.CombatModes.Core.ArenaGeometry;
 
 namespace BelteTra.CombatModes.Host
 {
+    using Arena = BelteTra.CombatModes.Core.ArenaGeometry;
+
     // Host-only. Drives the Duel rounds.
     internal sealed class DuelHost : MonoBehaviour
     {
@@ -141,10 +142,10 @@ namespace BelteTra.CombatModes.Host
         {
             var soloTest = CombatSession.Settings.DebugSolo;
             var guestReady = soloTest || (guest != null && _helloFrom == guest.SteamID);
-            if (CombatSession.Snapshot.Phase == DuelPhase.Lobby && guestReady) Step(new PlayersReady());
+            if (CombatSession.Snapshot.Phase == DuelPhase.Waiting && guestReady) Step(new PlayersReady());
             // Once a match has started, the guest disappearing counts as leaving, except in solo
             // testing.
-            if (CombatSession.Snapshot.Phase != DuelPhase.Lobby && !soloTest && guest == null)
+            if (CombatSession.Snapshot.Phase != DuelPhase.Waiting && !soloTest && guest == null)
                 Step(new PlayerLeft(Side.Guest));
         }
 
@@ -201,7 +202,7 @@ namespace BelteTra.CombatModes.Host
             Execute(step.Effect);
             // Players are placed again when the countdown turns into the fight, undoing any
             // movement made during the countdown.
-            if (before.Phase == DuelPhase.Countdown && step.Snapshot.Phase == DuelPhase.Fight) PlaceAll();
+            if (before.Phase == DuelPhase.Countdown && step.Snapshot.Phase == DuelPhase.Fighting) PlaceAll();
             // A broadcast goes out right away on any effect or phase change, on top of the
             // 2-second periodic broadcast.
             if (step.Effect != DuelEffect.None || step.Snapshot.Phase != before.Phase) Broadcast();
@@ -224,7 +225,7 @@ namespace BelteTra.CombatModes.Host
                 case DuelEffect.PrepareRound:
                     _pendingPrepare = true;
                     break;
-                case DuelEffect.EndedPeacefully:
+                case DuelEffect.ResetToWaiting:
                 {
                     // Cancels a preparation still waiting for its island, so that the next Update
                     // does not hand out a kit after the match has ended.
@@ -233,7 +234,7 @@ namespace BelteTra.CombatModes.Host
                     Guarded("host revive", () => GameActions.Revive(Player.LocalPlayer!));
                     break;
                 }
-                case DuelEffect.ArmForCombat:
+                case DuelEffect.StartFight:
                     Guarded("friendly fire", () => ServerSettings.Instance.ToggleFriendlyFire(true));
                     foreach (var (player, side) in Participants()) Guarded("heal " + side, () => GameActions.HealToFull(player));
                     break;
@@ -295,7 +296,7 @@ namespace BelteTra.CombatModes.Host
             var phase = CombatSession.Snapshot.Phase;
             // The zone is enforced only during the fight and the round-over phase, and at most
             // once per ZoneCheckInterval.
-            if (phase != DuelPhase.Fight && phase != DuelPhase.RoundOver) return;
+            if (phase != DuelPhase.Fighting && phase != DuelPhase.RoundEnd) return;
             if (Time.time < _nextZoneCheck) return;
             _nextZoneCheck = Time.time + ZoneCheckInterval;
 

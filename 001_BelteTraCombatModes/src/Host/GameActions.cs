@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FishNet;
-using FishNet.Managing.Scened;
-using FishNet.Object;
 using BelteTra.CombatModes.Core;
 using UnityEngine;
 

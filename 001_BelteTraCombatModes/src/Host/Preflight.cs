@@ -1,6 +1,6 @@
 using BelteTra.CombatModes.Core;
 using BelteTra.CombatModes.Core.Arena;
-using BelteTra.CombatModes.Ui.Lang;
+using static BelteTra.CombatModes.Ui.Lang;
 
 namespace BelteTra.CombatModes.Host;
 
@@ -26,16 +26,16 @@ internal static class Preflight
         return true;
     }
 
-    /// <summary>Arène : l'échelle ou l'unique duel du menu doivent tenir. Le mode classique ne lit
+    /// <summary>Arène : l'échelle ou l'unique duel du menu doivent tenir. Le gun game ne lit
     /// pas les kits, un kit caduc n'y bloque donc rien.</summary>
     public static bool TryValidateArena(ArenaSettings arena, DuelSettings duel, GameMode mode,
         out ArenaSettings validated, out string error)
     {
         validated = arena;
 
-        // Classic mode still goes on when no kit is valid; it then receives the empty filtered kit
+        // Gun game still goes on when no kit is valid; it then receives the empty filtered kit
         // list.
-        if (!TryKits(duel, out var kits, out error) && mode != GameMode.Classic)
+        if (!TryKits(duel, out var kits, out error) && mode != GameMode.GunGame)
         {
             return false;
         }

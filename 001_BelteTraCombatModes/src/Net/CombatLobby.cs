@@ -3,7 +3,7 @@ using System.Collections;
 using System.Linq;
 using BelteTra.CombatModes.Core;
 using BelteTra.CombatModes.Core.Arena;
-using BelteTra.CombatModes.Ui.Lang;
+using static BelteTra.CombatModes.Ui.Lang;
 using Steamworks;
 using UnityEngine;
 
@@ -152,7 +152,7 @@ namespace BelteTra.CombatModes.Net
             if (!CombatSession.IsDuelLobby || !CombatSession.IsHost
                 || CombatSession.LobbyId != _quickMatchLobby) return false;
             var waitingInLobby = CombatSession.Mode == GameMode.Duel
-                ? CombatSession.Snapshot.Phase == DuelPhase.Lobby
+                ? CombatSession.Snapshot.Phase == DuelPhase.Waiting
                 : CombatSession.ArenaSnapshot.Phase == ArenaPhase.Lobby;
             return waitingInLobby
                 && SteamMatchmaking.GetNumLobbyMembers(CombatSession.LobbyId) == 1;
@@ -210,7 +210,7 @@ namespace BelteTra.CombatModes.Net
         private static bool NeedsHello()
         {
             if (CombatSession.Mode == GameMode.Duel)
-                return CombatSession.Display == null || CombatSession.Display.Phase == DuelPhase.Lobby;
+                return CombatSession.Display == null || CombatSession.Display.Phase == DuelPhase.Waiting;
             var me = SteamUser.GetSteamID().m_SteamID;
             return CombatSession.ArenaDisplay == null
                 || CombatSession.ArenaDisplay.Players.All(p => p.SteamId != me);
@@ -239,7 +239,7 @@ namespace BelteTra.CombatModes.Net
             // that covers ordinary game lobbies, where the add-on stays out of the way. A game
             // version mismatch, by contrast, ends the search with a notice.
             if (SteamMatchmaking.GetLobbyData(lobby, TagKey) != TagValue) return;
-            if (SteamMatchmaking.GetLobbyData(lobby, VersionKey) != CombatModesPlugin.Version) return;
+            if (SteamMatchmaking.GetLobbyData(lobby, VersionKey) != CombatModesPlugin.PluginVersion) return;
             if (SteamMatchmaking.GetLobbyData(lobby, GameVersionKey) != Application.version)
             {
                 EndSearch(Text.LobbyOtherGameVersion);

@@ -28,7 +28,7 @@ internal static class CombatLaunch
             return false;
         }
         if (quickMatch) CombatLobby.Instance.StartQuickMatch(mode);
-        else CombatLobby.Instance.Host(mode);
+        else CombatLobby.Instance.Host(mode, isPublic: false);
         return true;
     }
 

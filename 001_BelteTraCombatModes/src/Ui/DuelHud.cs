@@ -35,7 +35,7 @@ internal sealed class DuelHud : MonoBehaviour
         var s = CombatSession.Display;
         // No wire yet is treated the same as waiting for the opponent; the formatter receives the
         // possibly null wire.
-        if (s == null || s.Phase == DuelPhase.WaitingOpponent)
+        if (s == null || s.Phase == DuelPhase.Waiting)
         {
             // Return early: the score bar and center text need a running match.
             GUI.Label(new Rect(0, 40, width, 60), HudFormatter.WaitingText(Lang.Text, s, CombatSession.LocalSide), _top!);
@@ -67,13 +67,13 @@ internal sealed class DuelHud : MonoBehaviour
         switch (s.Phase)
         {
             case DuelPhase.Countdown:
-                // Countdown, Point and End draw here; other phases leave the center empty.
+                // Countdown, RoundEnd and MatchEnd draw here; other phases leave the center empty.
                 GUI.Label(center, HudFormatter.CountdownNumber(Remaining(s)).ToString(), _big!);
                 break;
-            case DuelPhase.Point:
+            case DuelPhase.RoundEnd:
                 GUI.Label(center, HudFormatter.RoundBanner(Lang.Text, s, CombatSession.LocalSide), _banner!);
                 break;
-            case DuelPhase.End:
+            case DuelPhase.MatchEnd:
                 DrawMatchEnd(s, width);
                 break;
         }

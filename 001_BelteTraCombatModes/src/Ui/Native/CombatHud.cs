@@ -26,7 +26,7 @@ internal sealed class CombatHud : NativeScreen
     /// Hidden in every other screen, including None outside combat.
     /// </summary>
     protected override bool ShouldShow(CombatScreen screen)
-        => screen is CombatScreen.Countdown or CombatScreen.Hud;
+        => screen is CombatScreen.Countdown or CombatScreen.Fight;
 
     /// <summary>
     /// Different keys for duel and arena, presumably so each builds its own layout.
@@ -89,10 +89,10 @@ internal sealed class CombatHud : NativeScreen
         // Banners fire only on a phase change, so one Point phase shows the banner once however
         // many wires arrive.
         if (wire.Phase == _lastDuelPhase) return;
-        if (wire.Phase == DuelPhase.Point)
+        if (wire.Phase == DuelPhase.RoundEnd)
             ShowBanner(HudFormatter.RoundBanner(Lang.Text, wire, side), HudFormatter.RoundTone(wire, side));
         // GO only after a countdown, not when Playing follows some other phase.
-        if (wire.Phase == DuelPhase.Playing && _lastDuelPhase == DuelPhase.Countdown)
+        if (wire.Phase == DuelPhase.Fighting && _lastDuelPhase == DuelPhase.Countdown)
             ShowBanner(Lang.Text.Go, BannerTone.Neutral);
         _lastDuelPhase = wire.Phase;
     }
@@ -124,8 +124,8 @@ internal sealed class CombatHud : NativeScreen
         }
         // Waiting for the island to load shows a steady text instead of a number.
         var settling = CombatUiState.IsDuel
-            ? CombatSession.Display?.Phase == DuelPhase.WaitingSession
-            : CombatSession.ArenaDisplay?.Phase == ArenaPhase.WaitingSession;
+            ? CombatSession.Display?.Phase == DuelPhase.Preparing
+            : CombatSession.ArenaDisplay?.Phase == ArenaPhase.Preparing;
         if (settling)
         {
             _countdown.text = $"<size=50%>{Lang.Text.PreparingIsland}</size>";

@@ -13,7 +13,7 @@ internal static class ToneColors
     public static Color Of(BannerTone tone) => tone switch
     {
         BannerTone.Good => GameInfo.GreenColor,
-        BannerTone.Loss => GameInfo.RedColor,
+        BannerTone.Bad => GameInfo.RedColor,
         _ => GameInfo.OrangeColor,
     };
 }
@@ -96,7 +96,7 @@ internal sealed class EndScreen : NativeScreen
         Transform panel = GameUiKit.Panel(layer, new Vector2(760f, 330f + ranking.Count * RowHeight)).transform;
 
         // A winner other than the local player gets the neutral tone rather than the loss tone.
-        BannerTone tone = arena.Winner == CombatUiState.LocalId ? BannerTone.Good : BannerTone.Info;
+        BannerTone tone = arena.Winner == CombatUiState.LocalId ? BannerTone.Good : BannerTone.Neutral;
         GameUiKit.Fit(GameUiKit.Label(panel,
             ArenaHudFormatter.EndBanner(Lang.Text, arena, CombatUiState.LocalId, CombatUiState.NameOf),
             52f, ToneColors.Of(tone), TextAlignmentOptions.Center), 84f);
