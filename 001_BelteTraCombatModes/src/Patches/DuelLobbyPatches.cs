@@ -52,6 +52,13 @@ namespace BelteTra.CombatModes.Patches
         }
     }
 
+    /// <summary>Leaving the lobby ends the combat session.</summary>
+    [HarmonyPatch(typeof(SteamManager), "LeaveLobby")]
+    internal static class ResetSessionOnLeavePatch
+    {
+        private static void Postfix() => CombatSession.Reset();
+    }
+
     /// <summary>Gives the main menu its own button, once its own buttons exist.</summary>
     [HarmonyPatch(typeof(MainMenuManager), "Start")]
     internal static class InjectDuelButtonPatch
