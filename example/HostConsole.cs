@@ -130,7 +130,7 @@ public sealed class HostConsole
         var data = args.Skip(2).Select(a => a.Split('=', 2))
             .ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "");
         var lobby = SteamStandIn.RemoteOpenLobby(Id(args[0]), args[1], data);
-        _out.WriteLine($"host: lobby {lobby.m_SteamID} opened by {args[1]}");
+        _out.WriteLine($"host: lobby {lobby.m_SteamID} of {args[1]}");
     }
 
     /// <summary>An active, interactable native button with that label, else an IMGUI button.</summary>

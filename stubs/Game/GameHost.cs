@@ -51,11 +51,12 @@ public static class GameHost
         if (GameWorld.Root != null && Find(id) == null) GameWorld.SpawnPlayer(id, name, false);
     }
 
-    /// <summary>A remote user leaves the world and the lobby (the owner leaving closes it).</summary>
+    /// <summary>A remote user leaves the world and the lobby he is in (the owner leaving closes it).</summary>
     public static void RemoteLeave(ulong id)
     {
         GameWorld.Despawn(Find(id));
-        if (SteamManager.CurrentLobby != CSteamID.Nil) SteamStandIn.RemoteLeave(SteamManager.CurrentLobby, id);
+        var lobby = SteamStandIn.LobbyOf(id);
+        if (lobby != CSteamID.Nil) SteamStandIn.RemoteLeave(lobby, id);
     }
 
     /// <summary>The attacker takes that item of his bag in hand, then the server's hit RPC runs.</summary>

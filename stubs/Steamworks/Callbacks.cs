@@ -119,6 +119,10 @@ internal static class CallbackQueue
 
     internal static void Post(Action delivery) => Pending.Enqueue(delivery);
 
+    /// <summary>Delivered by the runs-th RunCallbacks from now: a round trip to Steam's servers.</summary>
+    internal static void PostLater(Action delivery, int runs) =>
+        Pending.Enqueue(runs <= 1 ? delivery : () => PostLater(delivery, runs - 1));
+
     internal static void Run()
     {
         if (_running) return;

@@ -29,6 +29,8 @@ internal static class LobbyService
     /// <summary>Steam's cap on one lobby chat message, in bytes.</summary>
     public const int MaxChatBytes = 4096;
     public const int MaxMembers = 250;
+    /// <summary>RunCallbacks calls (frames) before a lobby list comes back.</summary>
+    private const int ListRoundTripRuns = 10;
 
     private static readonly Dictionary<ulong, Lobby> Lobbies = new();
     private static readonly Dictionary<ulong, string> Names = new();
@@ -65,6 +67,9 @@ internal static class LobbyService
     }
 
     // ---- Lookups ----
+
+    public static CSteamID LobbyOf(ulong user) =>
+        new(Lobbies.Values.FirstOrDefault(l => l.IsOpen && l.Members.Contains(user))?.Id ?? 0);
 
     public static Lobby Find(CSteamID lobby) => Lobbies.TryGetValue(lobby.m_SteamID, out var found) ? found : null;
 
@@ -145,6 +150,7 @@ internal static class LobbyService
         // Setting a key to "" removes it, as Steam does.
         if (string.IsNullOrEmpty(value)) lobby.Data.Remove(key);
         else lobby.Data[key] = value;
+        Print($"lobby {lobby.Id} data {key}={value}");
         return true;
     }
 
@@ -206,10 +212,14 @@ internal static class LobbyService
 
         var call = CallbackQueue.NewCall();
         var result = new LobbyMatchList_t { m_nLobbiesMatching = (uint)matching.Count };
-        // GetLobbyByIndex reads the list once the result is delivered.
-        CallbackQueue.Post(() => _lastList = matching);
-        CallbackQueue.PostResult(call, result);
-        CallbackQueue.PostCallback(result);
+        // The list is taken now and comes back some frames later, as from Steam's servers;
+        // GetLobbyByIndex reads it once the result is delivered.
+        CallbackQueue.PostLater(() =>
+        {
+            _lastList = matching;
+            CallResult<LobbyMatchList_t>.Complete(call, result, false);
+            Callback<LobbyMatchList_t>.Dispatch(result);
+        }, ListRoundTripRuns);
         return call;
     }
 

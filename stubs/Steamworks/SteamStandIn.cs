@@ -15,6 +15,9 @@ public static class SteamStandIn
     /// <summary>The lobby the local user is in now, or Nil.</summary>
     public static CSteamID LocalLobby => new(LobbyService.LocalLobby);
 
+    /// <summary>The open lobby a user is a member of, or Nil.</summary>
+    public static CSteamID LobbyOf(ulong user) => LobbyService.LobbyOf(user);
+
     /// <summary>
     /// A remote user enters the lobby (the local user, if a member, gets LobbyChatUpdate_t Entered).
     /// False, with a [Steam] line, when the lobby is gone, full or not joinable.
