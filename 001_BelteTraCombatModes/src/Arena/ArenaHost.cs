@@ -162,7 +162,7 @@ internal sealed class ArenaHost : MonoBehaviour
 
         // The bot is always treated as present so it is never removed by the leave pass below.
         var present = new HashSet<ulong> { me, BotId };
-        foreach (var player in PlayerManager.Players.Where(p => p != null && p != Player.LocalPlayer))
+        foreach (var player in PlayerManager.Players.Where(p => p != null && p != Player.LocalPlayer).ToList())
         {
             present.Add(player.SteamID);
             // Players who have not sent Hello are not joined to the rules; they only go through
@@ -251,9 +251,6 @@ internal sealed class ArenaHost : MonoBehaviour
                 WithPlayer(e.Id, p => _executor.Equip(p, e.Kit));
                 break;
             case RotateKit r:
-                // Old loadouts are cleared before re-equipping so each living player ends up with
-                // only the new kit.
-                _executor.ClearLoadouts();
                 foreach (var alive in CombatSession.ArenaSnapshot.Players.Where(p => p.Alive))
                     WithPlayer(alive.SteamId, p => _executor.Equip(p, r.Kit));
                 break;
