@@ -587,7 +587,9 @@ namespace BelteTra.CombatModes.Ui
             if (flag != _cursorFreed)
             {
                 _cursorFreed = flag;
-                PlayerCamera.ToggleMouse(flag);
+                // Leaving combat (None) is the way back to the menu, which has freed the cursor
+                // itself; only combat screens lock it again.
+                if (screen != CombatScreen.None) PlayerCamera.ToggleMouse(flag);
             }
             else if (flag && Cursor.lockState != CursorLockMode.None)
             {
