@@ -22,7 +22,7 @@ internal static class Host
     {
         if (_console != null) return;
         Directory.CreateDirectory("BepInEx/config");
-        File.WriteAllText(ConfigPath, "[Match]\nRoundsToWin = 99\nKits = pistol++knife\n\n[Arena]\nSpawnA = 1,2\n");
+        File.WriteAllText(ConfigPath, "[Match]\nRoundsToWin = 99\nKits = pistol++knife\n\n[Arena]\nSpawnA = 1,2\n\n[Debug]\nDebugPositionKey = Banana\n");
         Console.SetOut(Output);
         _console = new HostConsole(Output);
         _console.Start();
