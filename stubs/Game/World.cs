@@ -92,8 +92,8 @@ internal static class GameWorld
     public static void Despawn(Player player)
     {
         if (player == null) return;
-        PlayerManager.Players.Remove(player);
-        if (Player.LocalPlayer == player) Player.LocalPlayer = null;
+        // As a network despawn: the player leaves the lists when his object is destroyed (OnDestroy),
+        // at the end of the frame.
         GameLog.Print($"player removed: {player.SteamName}");
         UnityEngine.Object.Destroy(player.gameObject);
     }

@@ -162,7 +162,7 @@ internal sealed class ArenaHost : MonoBehaviour
 
         // The bot is always treated as present so it is never removed by the leave pass below.
         var present = new HashSet<ulong> { me, BotId };
-        foreach (var player in PlayerManager.Players.Where(p => p != null && p != Player.LocalPlayer).ToList())
+        foreach (var player in PlayerManager.Players.Where(p => p != null && p != Player.LocalPlayer))
         {
             present.Add(player.SteamID);
             // Players who have not sent Hello are not joined to the rules; they only go through
