@@ -26,6 +26,7 @@ internal static class GameUi
         Label(servers.transform, "Servers", 40f);
         var rows = new GameObject("Rows", typeof(RectTransform));
         rows.transform.SetParent(servers.transform, false);
+        Button(servers.transform, "New Server", "Nouveau serveur", menu.NewServerButton);
         Button(servers.transform, "Back", "Retour", menu.BackButton);
         var settings = Panel(menuCanvas.transform, "Settings", new Vector2(520f, 620f), null);
         Label(settings.transform, "Settings", 40f);

@@ -40,6 +40,13 @@ public class MainMenuManager : MonoBehaviour
         CanvasManager.Instance.ShowPanel(1);
     }
 
+    /// <summary>A new server of the player's own, with the game's friends lobby.</summary>
+    public void NewServerButton()
+    {
+        SaveManager.CreateServer($"Server {SaveManager.ServerSaves.Count + 1}", true, false, Difficulty.NORMAL);
+        SteamManager.CreateLobby();
+    }
+
     public void SettingsButton() => CanvasManager.Instance.ShowPanel(2);
 
     public void BackButton() => CanvasManager.Instance.ShowPanel(0);
