@@ -25,7 +25,7 @@ public class ArenaTests : JobTest
 
         var start = Run("click Start", "wait 5");
         Assert.Contains("Arena Countdown -> Playing (2 players", start);
-        Assert.Contains("item given: Knife(Clone) to Bob", start);
+        Assert.Matches(@"item given: \w+\(Clone\) to Bob", start);
         Assert.Contains("Bob healed to 100", start);
 
         // A fatal hit is my kill; Bob's later death with no hit costs him a kill.

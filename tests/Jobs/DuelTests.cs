@@ -67,7 +67,7 @@ public class DuelTests : JobTest
         Assert.Contains("Duel message rejected (field count 8 instead of 14)", refused);
         Assert.Contains("native text: Waiting for an opponent…", refused);
 
-        var countdown = Run($"say {Carol} HTFCM|1|STATE|2|1|0|0|3000|pistol+knife|-1|0|-1|0|1", "wait 1", "screen");
+        var countdown = Run($"say {Carol} HTFCM|1|STATE|2|1|0|0|3000|pistol+knife|-1|0|-1|0|1", "wait 1.2", "screen");
         Assert.Contains("native text: Player 0 - 0 Carol\n  native text: Round 1  ·  0:02  ·  Kit: pistol+knife\n  native text: 2", countdown);
         Assert.Contains("Round 1  ·  1:30", Run($"say {Carol} HTFCM|1|STATE|3|1|0|0|90000|pistol+knife|-1|0|-1|0|1", "frames 1", "screen"));
         Assert.Contains("native text: Player 1 - 0 Carol\n  native text: Round 1  ·  0:03  ·  Kit: pistol+knife\n  native text: YOU WIN THE ROUND",
