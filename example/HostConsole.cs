@@ -110,7 +110,9 @@ public sealed class HostConsole
                 _out.WriteLine($"host: unknown command '{command}'");
                 return;
         }
-        Frames(1);
+        // The game's Steam manager delivers callbacks in its own Update: a second frame lets the
+        // screens show what they brought.
+        Frames(2);
     }
 
     private static void Frames(int count)

@@ -36,7 +36,7 @@ public static class GameHost
     }
 
     public static Player Find(ulong steamId)
-        => PlayerManager.Players.FirstOrDefault(p => p != null && p.SteamID == steamId);
+        => PlayerManager.Players.FirstOrDefault(p => p != null && !p.Despawned && p.SteamID == steamId);
 
     /// <summary>A remote user enters the current lobby and, with a world loaded, gets a player in it.</summary>
     public static void RemoteJoin(ulong id, string name)

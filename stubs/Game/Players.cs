@@ -31,6 +31,9 @@ public class Player : MonoBehaviour
     /// <summary>The camera, at head height; its forward is where the player faces.</summary>
     public Transform CamObject;
 
+    /// <summary>Despawned this frame: his object goes at the end of it.</summary>
+    internal bool Despawned;
+
     public Transform Transform => transform;
 
     /// <summary>True while a game screen (journal, pause) takes the local player's inputs.</summary>

@@ -91,7 +91,8 @@ internal static class GameWorld
 
     public static void Despawn(Player player)
     {
-        if (player == null) return;
+        if (player == null || player.Despawned) return;
+        player.Despawned = true;
         // As a network despawn: the player leaves the lists when his object is destroyed (OnDestroy),
         // at the end of the frame.
         GameLog.Print($"player removed: {player.SteamName}");
