@@ -84,7 +84,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         _value = defaultValue;
     }
 
-    /// <summary>Raised when Value changes; the file is saved too when ConfigFile.SaveOnConfigSet is on.</summary>
+    /// <summary>Raised when Value changes; the file is saved too.</summary>
     public event EventHandler SettingChanged;
 
     public T Value

@@ -20,10 +20,6 @@ public class ConfigFile
     // Set while values come from the file, which is written once afterwards (if at all).
     private bool _reading;
 
-    public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-    {
-    }
-
     /// <summary>Reads the file if it exists, otherwise writes an empty one when saveOnInit.</summary>
     public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
     {
@@ -35,9 +31,6 @@ public class ConfigFile
     }
 
     public string ConfigFilePath { get; }
-
-    /// <summary>When on (the default), binding a key or changing a value writes the file.</summary>
-    public bool SaveOnConfigSet { get; set; } = true;
 
     /// <summary>
     /// The entry for [section] key, made with the default value unless the file gave one. Binding the
@@ -56,7 +49,7 @@ public class ConfigFile
         var entry = new ConfigEntry<T>(this, definition, defaultValue, new ConfigDescription(description));
         _entries.Add(definition, entry);
         if (_orphans.Remove(definition, out var text)) Read(entry, text);
-        if (SaveOnConfigSet) Save();
+        Save();
         return entry;
     }
 
@@ -129,7 +122,7 @@ public class ConfigFile
 
     internal void OnEntryChanged()
     {
-        if (SaveOnConfigSet && !_reading) Save();
+        if (!_reading) Save();
     }
 
     private void Read(ConfigEntryBase entry, string text)

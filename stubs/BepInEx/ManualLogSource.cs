@@ -7,13 +7,9 @@ namespace BepInEx.Logging;
 [Flags]
 public enum LogLevel
 {
-    None = 0,
-    Fatal = 1,
     Error = 2,
     Warning = 4,
-    Message = 8,
     Info = 16,
-    Debug = 32,
 }
 
 public class ManualLogSource
@@ -28,10 +24,7 @@ public class ManualLogSource
     /// <summary>Level padded to 7, source name right-aligned to 10.</summary>
     public void Log(LogLevel level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
 
-    public void LogFatal(object data) => Log(LogLevel.Fatal, data);
     public void LogError(object data) => Log(LogLevel.Error, data);
     public void LogWarning(object data) => Log(LogLevel.Warning, data);
-    public void LogMessage(object data) => Log(LogLevel.Message, data);
     public void LogInfo(object data) => Log(LogLevel.Info, data);
-    public void LogDebug(object data) => Log(LogLevel.Debug, data);
 }

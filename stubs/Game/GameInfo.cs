@@ -52,7 +52,7 @@ public class GameInfo : MonoBehaviour
         AddWeapon("Sniper Rifle", new[] { "4x Scope", "8x Scope" }, new[] { "Suppressor" }, 2, 0, 5, 8, false);
         AddWeapon("Bow", new string[0], new string[0], 0, 3, 1, 1, false);
         var knife = Template<Melee>("Knife");
-        knife.Setup(new[] { new SharpnessUpgrade(1f), new SharpnessUpgrade(1.25f), new SharpnessUpgrade(1.5f) });
+        knife.Setup(new[] { new SharpnessUpgrade(), new SharpnessUpgrade(), new SharpnessUpgrade() });
         Template<Item>("Rope");
         Template<Item>("Bandage");
     }

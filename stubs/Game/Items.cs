@@ -9,15 +9,11 @@ using UnityEngine;
 public struct SyncedValue<T>
 {
     public T Value { get; set; }
-
-    public SyncedValue(T value) => Value = value;
 }
 
 public class Item : MonoBehaviour
 {
     private Player _holder;
-
-    public Player Holder => _holder;
 
     public bool IsDestroying { get; private set; }
 
@@ -107,9 +103,9 @@ public class Attachments : MonoBehaviour
         _barrelAttachments = new List<BarrelAttachment> { new BarrelAttachment(null) };
         foreach (string b in barrels) _barrelAttachments.Add(new BarrelAttachment(new AttachmentInfo(b)));
         _bulletUpgrades = new BulletUpgrade[bulletLevels];
-        for (int i = 0; i < bulletLevels; i++) _bulletUpgrades[i] = new BulletUpgrade(1f + 0.15f * i);
+        for (int i = 0; i < bulletLevels; i++) _bulletUpgrades[i] = new BulletUpgrade();
         _quiverUpgrades = new QuiverUpgrade[quiverLevels];
-        for (int i = 0; i < quiverLevels; i++) _quiverUpgrades[i] = new QuiverUpgrade(1 + i);
+        for (int i = 0; i < quiverLevels; i++) _quiverUpgrades[i] = new QuiverUpgrade();
         _magSize = magSize;
         _extendedMagSize = extendedMagSize;
         _extendedMagInfo = extendedMagSize > magSize ? new AttachmentInfo("Extended Magazine") : null;
@@ -147,34 +143,21 @@ public class LaserSight
 
 public class BulletUpgrade
 {
-    public BulletUpgrade(float damageMultiplier) => DamageMultiplier = damageMultiplier;
-
-    public float DamageMultiplier;
 }
 
 public class QuiverUpgrade
 {
-    public QuiverUpgrade(int arrows) => Arrows = arrows;
-
-    public int Arrows;
 }
 
 public class SharpnessUpgrade
 {
-    public SharpnessUpgrade(float damageMultiplier) => DamageMultiplier = damageMultiplier;
-
-    public float DamageMultiplier;
 }
 
 public static class AchievementManager
 {
-    /// <summary>How many times the attachment achievement was checked.</summary>
-    public static int AttachmentChecks { get; private set; }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void CheckAttachmentsAchievement(Item item)
     {
-        AttachmentChecks++;
         GameLog.Print($"attachment achievement checked ({(item != null ? item.name : "none")})");
     }
 }

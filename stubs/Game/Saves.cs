@@ -3,21 +3,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using UnityEngine;
 
 public enum Difficulty
 {
-    EASY,
     NORMAL,
-    HARD,
 }
 
 public class ServerSave
 {
     public string Name;
-    public bool IsPublic;
-    public Difficulty Difficulty;
-    public float CreatedAt;
 }
 
 public static class SaveSystem
@@ -43,13 +37,6 @@ public static class SaveManager
     /// <summary>Profile state: whether the local player went through the tutorial.</summary>
     public static bool TutorialFinished { get; set; }
 
-    public static bool TutorialRunning { get; private set; }
-
-    /// <summary>Servers started since boot, and when the last one started.</summary>
-    public static int ServersLoaded { get; private set; }
-
-    public static float LastServerLoadTime { get; private set; }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void LoadAllServers()
     {
@@ -71,28 +58,22 @@ public static class SaveManager
     public static void CreateServer(string name, bool isNew, bool isPublic, Difficulty difficulty)
     {
         CurServerSave = isNew || !SaveSystem.Store.TryGetValue(name, out var saved)
-            ? new ServerSave { Name = name, IsPublic = isPublic, Difficulty = difficulty, CreatedAt = Time.time }
+            ? new ServerSave { Name = name }
             : saved;
         SaveServer();
         GameLog.Print($"creating server {name} ({difficulty}, public={isPublic})");
         GameWorld.Load(name, true);
     }
 
-    /// <summary>Resets the per-server session state before a server starts.</summary>
+    /// <summary>Where the game resets its per-server session state before a server starts; none of
+    /// that state is kept here.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void OnServerLoaded()
     {
-        ServersLoaded++;
-        LastServerLoadTime = Time.time;
-        TutorialRunning = false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool PlayerHasFinishedTutorial() => TutorialFinished;
 
-    internal static void StartTutorial()
-    {
-        TutorialRunning = true;
-        GameLog.Print("tutorial started");
-    }
+    internal static void StartTutorial() => GameLog.Print("tutorial started");
 }

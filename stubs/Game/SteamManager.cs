@@ -9,7 +9,6 @@ public enum DisconnectReason
     ClientLeave,
     Left,
     HostLeft,
-    Kicked,
     VersionMismatch,
 }
 

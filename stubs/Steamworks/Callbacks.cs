@@ -76,8 +76,6 @@ public sealed class CallResult<T> : IDisposable
         if (hAPICall != SteamAPICall_t.Invalid) Waiting.Add(this);
     }
 
-    public bool IsActive() => _call != SteamAPICall_t.Invalid;
-
     public void Cancel()
     {
         if (_call == SteamAPICall_t.Invalid) return;
@@ -116,8 +114,6 @@ internal static class CallbackQueue
 
     internal static void PostResult<T>(SteamAPICall_t call, T result) =>
         Pending.Enqueue(() => CallResult<T>.Complete(call, result, false));
-
-    internal static void Post(Action delivery) => Pending.Enqueue(delivery);
 
     /// <summary>Delivered by the runs-th RunCallbacks from now: a round trip to Steam's servers.</summary>
     internal static void PostLater(Action delivery, int runs) =>

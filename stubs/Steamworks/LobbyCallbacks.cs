@@ -13,8 +13,6 @@ public struct LobbyCreated_t
 public struct LobbyEnter_t
 {
     public ulong m_ulSteamIDLobby;
-    public uint m_rgfChatPermissions;
-    public bool m_bLocked;
     public uint m_EChatRoomEnterResponse;
 }
 
@@ -23,7 +21,6 @@ public struct LobbyChatUpdate_t
 {
     public ulong m_ulSteamIDLobby;
     public ulong m_ulSteamIDUserChanged;
-    public ulong m_ulSteamIDMakingChange;
     public uint m_rgfChatMemberStateChange;
 }
 
@@ -31,8 +28,6 @@ public struct LobbyChatUpdate_t
 public struct LobbyChatMsg_t
 {
     public ulong m_ulSteamIDLobby;
-    public ulong m_ulSteamIDUser;
-    public byte m_eChatEntryType;
     public uint m_iChatID;
 }
 

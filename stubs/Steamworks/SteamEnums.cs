@@ -6,7 +6,6 @@ namespace Steamworks;
 
 public enum ELobbyType
 {
-    k_ELobbyTypePrivate = 0,
     k_ELobbyTypeFriendsOnly = 1,
     k_ELobbyTypePublic = 2,
 }
@@ -23,9 +22,6 @@ public enum ELobbyComparison
 
 public enum ELobbyDistanceFilter
 {
-    k_ELobbyDistanceFilterClose = 0,
-    k_ELobbyDistanceFilterDefault = 1,
-    k_ELobbyDistanceFilterFar = 2,
     k_ELobbyDistanceFilterWorldwide = 3,
 }
 
@@ -51,7 +47,6 @@ public enum EChatMemberStateChange
 
 public enum EResult
 {
-    k_EResultNone = 0,
     k_EResultOK = 1,
     k_EResultFail = 2,
 }

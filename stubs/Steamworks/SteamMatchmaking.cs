@@ -27,8 +27,6 @@ public static class SteamMatchmaking
         return true;
     }
 
-    public static int GetLobbyMemberLimit(CSteamID steamIDLobby) => LobbyService.FindOpen(steamIDLobby)?.MemberLimit ?? 0;
-
     public static bool SetLobbyJoinable(CSteamID steamIDLobby, bool bLobbyJoinable)
     {
         var lobby = LobbyService.FindOwned(steamIDLobby);

@@ -18,8 +18,6 @@ public struct CSteamID : IEquatable<CSteamID>
 
     public static bool operator ==(CSteamID x, CSteamID y) => x.m_SteamID == y.m_SteamID;
     public static bool operator !=(CSteamID x, CSteamID y) => x.m_SteamID != y.m_SteamID;
-    public static explicit operator CSteamID(ulong value) => new(value);
-    public static explicit operator ulong(CSteamID that) => that.m_SteamID;
 
     public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
     public override bool Equals(object other) => other is CSteamID id && Equals(id);

@@ -9,14 +9,7 @@ namespace TMPro;
 public enum TextAlignmentOptions
 {
     TopLeft,
-    Top,
-    TopRight,
-    Left,
     Center,
-    Right,
-    BottomLeft,
-    Bottom,
-    BottomRight,
 }
 
 /// <summary>Made with <c>new TMP_FontAsset { name = ... }</c> here.</summary>

@@ -9,16 +9,11 @@ public sealed class Sprite : Object
 
 public class Material : Object
 {
-    public Material() { }
-
-    public Material(Material source) => name = source.name;
 }
 
 public enum RenderMode
 {
     ScreenSpaceOverlay,
-    ScreenSpaceCamera,
-    WorldSpace,
 }
 
 [RequireComponent(typeof(RectTransform))]

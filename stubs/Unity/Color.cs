@@ -20,20 +20,7 @@ public struct Color : IEquatable<Color>
         this.a = a;
     }
 
-    public Color(float r, float g, float b) : this(r, g, b, 1f) { }
-
     public static Color white => new(1f, 1f, 1f, 1f);
-    public static Color black => new(0f, 0f, 0f, 1f);
-    public static Color red => new(1f, 0f, 0f, 1f);
-    public static Color green => new(0f, 1f, 0f, 1f);
-    public static Color blue => new(0f, 0f, 1f, 1f);
-    public static Color yellow => new(1f, 0.92156863f, 0.015686275f, 1f);
-    public static Color gray => new(0.5f, 0.5f, 0.5f, 1f);
-    public static Color grey => gray;
-    public static Color clear => new(0f, 0f, 0f, 0f);
-
-    public static bool operator ==(Color x, Color y) => x.Equals(y);
-    public static bool operator !=(Color x, Color y) => !x.Equals(y);
 
     public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
     public override bool Equals(object other) => other is Color c && Equals(c);
@@ -55,11 +42,6 @@ public struct Rect
         this.width = width;
         this.height = height;
     }
-
-    public float xMin => x;
-    public float yMin => y;
-    public float xMax => x + width;
-    public float yMax => y + height;
 
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 }
@@ -86,19 +68,11 @@ public enum TextAnchor
 {
     UpperLeft,
     UpperCenter,
-    UpperRight,
-    MiddleLeft,
     MiddleCenter,
-    MiddleRight,
-    LowerLeft,
-    LowerCenter,
-    LowerRight,
 }
 
 public enum FontStyle
 {
     Normal,
     Bold,
-    Italic,
-    BoldAndItalic,
 }

@@ -22,19 +22,7 @@ public class Component : Object
 
     public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
-    public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
-    public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-
-    public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
-
     public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
-
-    public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
-
-    public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-
-    public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
 
     /// <summary>OnDestroy (for behaviours), then the component is gone.</summary>
     internal virtual void DestroyComponent()
@@ -54,8 +42,6 @@ public class Behaviour : Component
         get => _enabled;
         set => _enabled = value;
     }
-
-    public bool isActiveAndEnabled => _enabled && _gameObject != null && _gameObject.activeInHierarchy;
 }
 
 public class MonoBehaviour : Behaviour
@@ -73,10 +59,6 @@ public class MonoBehaviour : Behaviour
         return CoroutineRunner.Start(this, routine);
     }
 
-    public void StopCoroutine(Coroutine routine) => CoroutineRunner.Stop(routine);
-
-    public void StopAllCoroutines() => CoroutineRunner.StopAll(this);
-
     internal override void DestroyComponent()
     {
         if (_destroyed) return;
@@ -89,9 +71,7 @@ public class MonoBehaviour : Behaviour
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 public sealed class RequireComponent : Attribute
 {
-    public RequireComponent(Type requiredComponent) => Types = new[] { requiredComponent };
+    public RequireComponent(Type requiredComponent) => Type = requiredComponent;
 
-    public RequireComponent(Type requiredComponent, Type requiredComponent2) => Types = new[] { requiredComponent, requiredComponent2 };
-
-    internal Type[] Types { get; }
+    internal Type Type { get; }
 }

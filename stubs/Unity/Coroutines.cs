@@ -15,13 +15,8 @@ public sealed class WaitForSeconds : YieldInstruction
     public WaitForSeconds(float seconds) => Seconds = seconds;
 }
 
-/// <summary>Scene loads here finish at once, so the operation is always done.</summary>
-public class AsyncOperation : YieldInstruction
-{
-    public bool isDone => true;
-
-    public float progress => 1f;
-}
+/// <summary>Scene unloads here finish at once.</summary>
+public class AsyncOperation : YieldInstruction { }
 
 public sealed class Coroutine : YieldInstruction
 {
@@ -52,11 +47,6 @@ internal static class CoroutineRunner
         Running.Add(co);
         Advance(co);
         return co;
-    }
-
-    public static void Stop(Coroutine co)
-    {
-        if (co != null) co.Done = true;
     }
 
     public static void StopAll(MonoBehaviour owner)

@@ -12,14 +12,11 @@ public static class Time
 
     public static float time => (float)_time;
     public static float unscaledTime => (float)_time;
-    public static float deltaTime { get; private set; }
-    public static float unscaledDeltaTime => deltaTime;
     public static int frameCount { get; private set; }
 
     internal static void Advance(float step)
     {
         _time += step;
-        deltaTime = step;
         frameCount++;
     }
 }
@@ -28,8 +25,6 @@ public static class Application
 {
     /// <summary>Settable here so the game stand-in can give its version.</summary>
     public static string version { get; set; } = "1.0.0";
-
-    public static bool isPlaying => true;
 
     public static void Quit() => FrameDriver.QuitRequested = true;
 }
@@ -44,7 +39,6 @@ public enum CursorLockMode
 {
     None,
     Locked,
-    Confined,
 }
 
 public static class Cursor
@@ -53,11 +47,9 @@ public static class Cursor
     public static bool visible { get; set; } = true;
 }
 
-/// <summary>Prints to stdout: <c>[Unity] message</c>, warnings and errors with their level.</summary>
+/// <summary>Prints warnings and errors to stdout with their level: <c>[Warning: Unity] message</c>.</summary>
 public static class Debug
 {
-    public static void Log(object message) => Console.WriteLine($"[Unity] {message}");
-
     public static void LogWarning(object message) => Console.WriteLine($"[Warning: Unity] {message}");
 
     public static void LogError(object message) => Console.WriteLine($"[Error  : Unity] {message}");
@@ -69,8 +61,6 @@ public static class Resources
 {
     /// <summary>Every live (not destroyed) object of that type, active or not, in creation order.</summary>
     public static T[] FindObjectsOfTypeAll<T>() where T : Object => Alive().OfType<T>().ToArray();
-
-    public static Object[] FindObjectsOfTypeAll(Type type) => Alive().Where(type.IsInstanceOfType).ToArray();
 
     private static IEnumerable<Object> Alive()
         => Object.Live.Where(o => !o._destroyed && (o is not Component c || c._gameObject != null)).ToList();

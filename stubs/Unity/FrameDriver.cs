@@ -12,7 +12,7 @@ namespace UnityEngine;
 public static class FrameDriver
 {
     /// <summary>Seconds per frame.</summary>
-    public static float Step { get; set; } = 0.05f;
+    public static float Step { get; } = 0.05f;
 
     /// <summary>True while RunFrame runs; Destroy is then queued to the end of the frame.</summary>
     public static bool InFrame { get; private set; }
@@ -32,11 +32,6 @@ public static class FrameDriver
 
     /// <summary>The next frame's first enabled IMGUI button with exactly this text returns true, once.</summary>
     public static void QueueImguiClick(string label) => _queuedClick = label;
-
-    public static void RunFrames(int count)
-    {
-        for (int i = 0; i < count; i++) RunFrame();
-    }
 
     public static void RunFrame()
     {

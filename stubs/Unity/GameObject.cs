@@ -16,8 +16,6 @@ public sealed class GameObject : Object
     /// <summary>The scene of a root object; a child reports its root's.</summary>
     internal SceneData _scene;
 
-    public GameObject() : this("New Game Object") { }
-
     public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
     public GameObject(string name, params Type[] components)
@@ -42,8 +40,6 @@ public sealed class GameObject : Object
     internal override void SetName(string value) => _goName = value ?? "";
 
     public Transform transform { get; private set; }
-
-    public GameObject gameObject => this;
 
     public bool activeSelf => _activeSelf;
 
@@ -82,8 +78,7 @@ public sealed class GameObject : Object
         if (componentType == typeof(Transform)) return transform;
 
         foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
-            foreach (Type needed in require.Types)
-                if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+            if (require.Type != null && GetComponent(require.Type) == null) AddComponent(require.Type);
 
         var component = (Component)Activator.CreateInstance(componentType, nonPublic: true);
         Attach(component);
@@ -113,29 +108,13 @@ public sealed class GameObject : Object
 
     public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
 
-    public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
-
-    public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
     public T GetComponentInChildren<T>(bool includeInactive)
     {
         foreach (T c in Descend<T>(includeInactive)) return c;
         return default;
     }
 
-    public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
     public T[] GetComponentsInChildren<T>(bool includeInactive) => Descend<T>(includeInactive).ToArray();
-
-    public T GetComponentInParent<T>()
-    {
-        for (Transform t = transform; t != null; t = t.parent)
-        {
-            T found = t.gameObject.GetComponent<T>();
-            if (found != null) return found;
-        }
-        return default;
-    }
 
     /// <summary>Depth first, this object first; inactive objects are skipped unless asked for.</summary>
     private IEnumerable<T> Descend<T>(bool includeInactive)

@@ -7,11 +7,7 @@ namespace UnityEngine;
 
 public class GUIContent
 {
-    public GUIContent() { }
-
-    public GUIContent(string text) => this.text = text;
-
-    public string text { get; set; } = "";
+    public string text { get; } = "";
 
     public static GUIContent none => new();
 }
@@ -38,10 +34,7 @@ public class GUIStyle
 
 public sealed class GUISkin
 {
-    public GUIStyle label { get; set; } = new() { wordWrap = true };
-    public GUIStyle box { get; set; } = new() { alignment = TextAnchor.UpperCenter };
-    public GUIStyle button { get; set; } = new() { alignment = TextAnchor.MiddleCenter };
-    public GUIStyle window { get; set; } = new() { alignment = TextAnchor.UpperCenter };
+    public GUIStyle label { get; } = new() { wordWrap = true };
 }
 
 public static class GUI
@@ -52,22 +45,13 @@ public static class GUI
 
     public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
-    public static GUISkin skin { get; set; } = new();
+    public static GUISkin skin { get; } = new();
 
-    public static void Label(Rect position, string text) => Imgui.Record("label", text);
     public static void Label(Rect position, string text, GUIStyle style) => Imgui.Record("label", text);
-    public static void Label(Rect position, GUIContent content) => Imgui.Record("label", content?.text);
-    public static void Label(Rect position, GUIContent content, GUIStyle style) => Imgui.Record("label", content?.text);
 
-    public static void Box(Rect position, string text) => Imgui.Record("box", text);
-    public static void Box(Rect position, string text, GUIStyle style) => Imgui.Record("box", text);
     public static void Box(Rect position, GUIContent content) => Imgui.Record("box", content?.text);
-    public static void Box(Rect position, GUIContent content, GUIStyle style) => Imgui.Record("box", content?.text);
 
     public static bool Button(Rect position, string text) => Imgui.Button(text);
-    public static bool Button(Rect position, string text, GUIStyle style) => Imgui.Button(text);
-    public static bool Button(Rect position, GUIContent content) => Imgui.Button(content?.text);
-    public static bool Button(Rect position, GUIContent content, GUIStyle style) => Imgui.Button(content?.text);
 
     /// <summary>Records the window and calls its function at once.</summary>
     public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
@@ -87,19 +71,13 @@ public static class GUILayout
 {
     public static void Label(string text, params GUILayoutOption[] options) => Imgui.Record("label", text);
 
-    public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Imgui.Record("label", text);
-
     public static bool Button(string text, params GUILayoutOption[] options) => Imgui.Button(text);
-
-    public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => Imgui.Button(text);
 
     public static void Space(float pixels) { }
 
     public static void FlexibleSpace() { }
 
     public static GUILayoutOption Height(float height) => new();
-
-    public static GUILayoutOption Width(float width) => new();
 }
 
 /// <summary>The recording behind GUI and GUILayout, driven by FrameDriver.</summary>

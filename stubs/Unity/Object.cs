@@ -10,7 +10,6 @@ public enum HideFlags
 {
     None = 0,
     HideInHierarchy = 1,
-    HideInInspector = 2,
     DontSaveInEditor = 4,
     NotEditable = 8,
     DontSaveInBuild = 16,
@@ -48,8 +47,6 @@ public class Object
 
     public HideFlags hideFlags { get; set; }
 
-    public int GetInstanceID() => _id;
-
     /// <summary>Unity's null: a missing reference or an object that has been destroyed.</summary>
     internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
 
@@ -61,8 +58,6 @@ public class Object
     }
 
     public static bool operator !=(Object a, Object b) => !(a == b);
-
-    public static implicit operator bool(Object o) => !IsNull(o);
 
     public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
 
@@ -78,11 +73,6 @@ public class Object
         if (IsNull(obj)) return;
         if (FrameDriver.InFrame) FrameDriver.QueueDestroy(obj);
         else DestroyNow(obj);
-    }
-
-    public static void DestroyImmediate(Object obj)
-    {
-        if (!IsNull(obj)) DestroyNow(obj);
     }
 
     internal static void DestroyNow(Object obj)
@@ -120,18 +110,6 @@ public class Object
 
     // ---- Instantiate ----
 
-    public static Object Instantiate(Object original) => Instantiator.Copy(original, null, false, null, null);
-
-    public static Object Instantiate(Object original, Transform parent) => Instantiator.Copy(original, parent, false, null, null);
-
-    public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        => Instantiator.Copy(original, parent, instantiateInWorldSpace, null, null);
-
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        => Instantiator.Copy(original, null, false, position, rotation);
-
-    public static T Instantiate<T>(T original) where T : Object => (T)Instantiator.Copy(original, null, false, null, null);
-
     public static T Instantiate<T>(T original, Transform parent) where T : Object
         => (T)Instantiator.Copy(original, parent, false, null, null);
 
@@ -140,9 +118,6 @@ public class Object
 
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         => (T)Instantiator.Copy(original, null, false, position, rotation);
-
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        => (T)Instantiator.Copy(original, parent, false, position, rotation);
 
     /// <summary>A plain member-wise copy, for objects that are not GameObjects or components (assets).</summary>
     internal Object CloneAsset()

@@ -7,7 +7,6 @@ namespace UnityEngine;
 public struct RaycastHit
 {
     public Vector3 point { get; set; }
-    public Vector3 normal { get; set; }
     public float distance { get; set; }
 }
 
@@ -20,9 +19,6 @@ public static class Physics
 
     /// <summary>Stand-in helper: removes every ground disc.</summary>
     public static void ClearGround() => Grounds.Clear();
-
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-        => Raycast(origin, direction, out hitInfo, float.PositiveInfinity);
 
     /// <summary>The nearest disc the ray crosses within maxDistance.</summary>
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
@@ -38,7 +34,7 @@ public static class Physics
             Vector3 point = origin + dir * t;
             float dx = point.x - center.x, dz = point.z - center.z;
             if (dx * dx + dz * dz > radius * radius) continue;
-            hitInfo = new RaycastHit { point = new Vector3(point.x, center.y, point.z), normal = Vector3.up, distance = t };
+            hitInfo = new RaycastHit { point = new Vector3(point.x, center.y, point.z), distance = t };
             found = true;
         }
         return found;

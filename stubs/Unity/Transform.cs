@@ -17,11 +17,7 @@ public class Transform : Component, IEnumerable
 
     // ---- Hierarchy ----
 
-    public Transform parent
-    {
-        get => _parent;
-        set => SetParent(value, true);
-    }
+    public Transform parent => _parent;
 
     public Transform root
     {
@@ -32,8 +28,6 @@ public class Transform : Component, IEnumerable
             return t;
         }
     }
-
-    public void SetParent(Transform p) => SetParent(p, true);
 
     public void SetParent(Transform p, bool worldPositionStays)
     {
@@ -73,25 +67,6 @@ public class Transform : Component, IEnumerable
         list.Insert(Mathf.Clamp(index, 0, list.Count), this);
     }
 
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-    /// <summary>A direct child by name, or a path of names separated by '/'.</summary>
-    public Transform Find(string n)
-    {
-        Transform current = this;
-        foreach (string part in n.Split('/'))
-        {
-            Transform next = null;
-            foreach (Transform child in current._children)
-                if (child.name == part) { next = child; break; }
-            if (next == null) return null;
-            current = next;
-        }
-        return current;
-    }
-
     /// <summary>Enumerates a copy of the children, so the loop may destroy or move them.</summary>
     public IEnumerator GetEnumerator() => new List<Transform>(_children).GetEnumerator();
 
@@ -99,15 +74,7 @@ public class Transform : Component, IEnumerable
 
     public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
 
-    public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
-
     public Vector3 localScale { get => _localScale; set => _localScale = value; }
-
-    public Vector3 localEulerAngles
-    {
-        get => _localRotation.eulerAngles;
-        set => _localRotation = Quaternion.Euler(value);
-    }
 
     public Vector3 position
     {
@@ -121,17 +88,9 @@ public class Transform : Component, IEnumerable
         set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
     }
 
-    public Vector3 eulerAngles
-    {
-        get => rotation.eulerAngles;
-        set => rotation = Quaternion.Euler(value);
-    }
+    public Vector3 eulerAngles => rotation.eulerAngles;
 
     public Vector3 forward => rotation * Vector3.forward;
-
-    public Vector3 right => rotation * Vector3.right;
-
-    public Vector3 up => rotation * Vector3.up;
 
     public Vector3 TransformPoint(Vector3 local)
     {

@@ -7,8 +7,6 @@ namespace UnityEngine.Events;
 
 public delegate void UnityAction();
 
-public delegate void UnityAction<T0>(T0 arg0);
-
 public abstract class UnityEventBase
 {
     /// <summary>A listener as the editor would have saved it: a target and a method.</summary>
@@ -23,11 +21,6 @@ public abstract class UnityEventBase
     public int GetPersistentEventCount() => _persistent.Count;
 
     public string GetPersistentMethodName(int index) => _persistent[index].Method.Name;
-
-    public Object GetPersistentTarget(int index) => _persistent[index].Target as Object;
-
-    /// <summary>Runtime listeners only; persistent ones stay, as in Unity.</summary>
-    public abstract void RemoveAllListeners();
 
     /// <summary>A copy for Instantiate: persistent listeners kept and rebound to copied targets;
     /// runtime listeners are not part of the copy.</summary>
@@ -58,10 +51,6 @@ public class UnityEvent : UnityEventBase
     private readonly List<UnityAction> _runtime = new();
 
     public void AddListener(UnityAction call) => _runtime.Add(call);
-
-    public void RemoveListener(UnityAction call) => _runtime.Remove(call);
-
-    public override void RemoveAllListeners() => _runtime.Clear();
 
     /// <summary>Stand-in helper: records a persistent listener (method name = call.Method.Name,
     /// target = call.Target), as if set in the editor.</summary>

@@ -50,9 +50,6 @@ public sealed class Keyboard
 
     public KeyControl escapeKey => this[Key.Escape];
     public KeyControl tabKey => this[Key.Tab];
-    public KeyControl enterKey => this[Key.Enter];
-    public KeyControl spaceKey => this[Key.Space];
-    public KeyControl f9Key => this[Key.F9];
     public KeyControl f10Key => this[Key.F10];
     public KeyControl f11Key => this[Key.F11];
 

@@ -45,6 +45,4 @@ public sealed class InputAction
     public string name { get; }
 
     public bool IsPressed() => Keyboard.current[_key].isPressed;
-
-    public bool WasPressedThisFrame() => Keyboard.current[_key].wasPressedThisFrame;
 }

@@ -20,8 +20,6 @@ public class Image : Graphic
     {
         Simple,
         Sliced,
-        Tiled,
-        Filled,
     }
 
     public Sprite sprite { get; set; }

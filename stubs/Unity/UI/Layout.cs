@@ -7,9 +7,7 @@ public sealed class CanvasScaler : MonoBehaviour
 {
     public enum ScaleMode
     {
-        ConstantPixelSize,
         ScaleWithScreenSize,
-        ConstantPhysicalSize,
     }
 
     public ScaleMode uiScaleMode { get; set; }
@@ -45,21 +43,13 @@ public sealed class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
 {
 }
 
-public sealed class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-{
-}
-
 [RequireComponent(typeof(RectTransform))]
 public sealed class ContentSizeFitter : MonoBehaviour
 {
     public enum FitMode
     {
-        Unconstrained,
-        MinSize,
         PreferredSize,
     }
-
-    public FitMode horizontalFit { get; set; }
 
     public FitMode verticalFit { get; set; }
 }
@@ -67,8 +57,6 @@ public sealed class ContentSizeFitter : MonoBehaviour
 [RequireComponent(typeof(RectTransform))]
 public sealed class LayoutElement : MonoBehaviour
 {
-    public float minWidth { get; set; } = -1f;
     public float minHeight { get; set; } = -1f;
-    public float preferredWidth { get; set; } = -1f;
     public float preferredHeight { get; set; } = -1f;
 }
