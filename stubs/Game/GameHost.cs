@@ -66,8 +66,8 @@ public static class GameHost
         if (target == null || shooter == null || Server.Instance == null) return;
         if (!string.IsNullOrEmpty(item))
         {
-            string key = KeyOf(item);
-            var held = shooter.Inventory._items.Values.FirstOrDefault(i => i != null && !i.IsDestroying && KeyOf(i.name) == key);
+            string key = GameInfo.KeyOf(item);
+            var held = shooter.Inventory._items.Values.FirstOrDefault(i => i != null && !i.IsDestroying && GameInfo.KeyOf(i.name) == key);
             if (held != null) shooter.Holding.Hold(held);
             else GameLog.Print($"{shooter.SteamName} has no {item}");
         }
@@ -108,6 +108,4 @@ public static class GameHost
         if (player == null) GameLog.Print($"no player {id} in the world");
         return player;
     }
-
-    private static string KeyOf(string name) => name.Replace("(Clone)", "").Replace(" ", "").Trim().ToLowerInvariant();
 }

@@ -28,7 +28,8 @@ public class GameInfo : MonoBehaviour
 
     internal static bool IsTemplate(Item item) => _templates != null && item.transform.parent == _templates;
 
-    private static string KeyOf(string name) => name.Replace(" ", "").Trim().ToLowerInvariant();
+    /// <summary>The catalogue key of an item or object name: "Assault Rifle(Clone)" is "assaultrifle".</summary>
+    internal static string KeyOf(string name) => name.Replace("(Clone)", "").Replace(" ", "").Trim().ToLowerInvariant();
 
     /// <summary>Builds the catalogue: inactive templates under a hidden holder, and the input actions.</summary>
     internal static void Build()
