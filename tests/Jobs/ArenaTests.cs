@@ -79,7 +79,7 @@ public class ArenaTests : JobTest
     }
 
     [Fact]
-    public void ArenaUpgrades_RolledOncePerGameOnEveryCopy_AmmoRefilledJustAfterRespawn()
+    public void ArenaUpgrades_RolledAtStartAndAnewAtEachRotationOnEveryCopy_AmmoRefilledJustAfterRespawn()
     {
         var settings = CombatSession.Settings;
         // Two kits sharing the knife, so the kit rotation hands it again.
@@ -88,12 +88,7 @@ public class ArenaTests : JobTest
         {
             var start = HostAndStart("Free-for-all");
             Assert.Single(start.Split('\n'), l => l.Contains("Attachments knife : "));
-            var bob = GameHost.Find(76561198000000002);
-            foreach (var mine in Items(Player.LocalPlayer))
-            {
-                var copy = Items(bob).Single(i => i.name == mine.name);
-                Assert.Equal(Describe(mine), Describe(copy));
-            }
+            SameOnEveryCopy();
 
             // Shots fired are refilled within 2 s of a respawn, not later.
             Run("die me", "wait 3.1");
@@ -105,15 +100,26 @@ public class ArenaTests : JobTest
             Run("wait 0.6");
             Assert.All(Items(Player.LocalPlayer).OfType<Weapon>(), w => Assert.Equal(0, w.Ammo));
 
-            // The rotation hands the other kit; its knife keeps the game's roll.
+            // The rotation hands the other kit and rolls each of its weapons anew, the shared knife too.
+            var kit = CombatSession.ArenaSnapshot.Kit;
             var rotated = Run("wait 115");
+            Assert.NotEqual(kit, CombatSession.ArenaSnapshot.Kit);
             Assert.Contains("item given: Knife(Clone) to Bob", rotated);
-            Assert.DoesNotContain("Attachments knife : ", rotated);
+            foreach (var item in CombatSession.ArenaSnapshot.Kit.Items)
+                Assert.Single(rotated.Split('\n'), l => l.Contains($"Attachments {item} : "));
+            SameOnEveryCopy();
         }
         finally
         {
             CombatSession.UseSettings(settings);
         }
+    }
+
+    private static void SameOnEveryCopy()
+    {
+        var bob = GameHost.Find(76561198000000002);
+        foreach (var mine in Items(Player.LocalPlayer))
+            Assert.Equal(Describe(mine), Describe(Items(bob).Single(i => i.name == mine.name)));
     }
 
     private static List<Item> Items(Player player) => player.Inventory._items.Values.Where(i => i != null).ToList();

@@ -35,6 +35,9 @@ internal sealed class ArenaExecutor
         _loadouts.Clear();
     }
 
+    /// <summary>Oublie les tirages d'accessoires, qui seront refaits à la prochaine distribution.</summary>
+    public void ClearLoadouts() => _loadouts.Clear();
+
     public void Respawn(Player player, Kit kit, float now)
     {
         GameActions.Revive(player);

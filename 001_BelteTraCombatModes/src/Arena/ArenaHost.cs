@@ -251,6 +251,9 @@ internal sealed class ArenaHost : MonoBehaviour
                 WithPlayer(e.Id, p => _executor.Equip(p, e.Kit));
                 break;
             case RotateKit r:
+                // Old loadouts are cleared before re-equipping so each living player ends up with
+                // only the new kit.
+                _executor.ClearLoadouts();
                 foreach (var alive in CombatSession.ArenaSnapshot.Players.Where(p => p.Alive))
                     WithPlayer(alive.SteamId, p => _executor.Equip(p, r.Kit));
                 break;
