@@ -23,7 +23,6 @@ public sealed class ConfigDefinition : IEquatable<ConfigDefinition>
     public string Key { get; }
 
     public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
-    public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
     public override int GetHashCode() => HashCode.Combine(Section, Key);
     public override string ToString() => Section + "." + Key;
 }

@@ -207,7 +207,6 @@ public class PlayerCamera : MonoBehaviour
     public static void ToggleMouse(bool free)
     {
         Cursor.lockState = free ? CursorLockMode.None : CursorLockMode.Locked;
-        Cursor.visible = free;
     }
 }
 

@@ -40,19 +40,11 @@ internal static class LobbyService
     private static int _slotsFilter;
     private static List<ulong> _lastList = new();
 
-    public static ulong LocalId { get; private set; } = 76561198000000001UL;
+    public static ulong LocalId { get; } = 76561198000000001UL;
     public static string LocalName { get; private set; } = "Player";
     public static ulong LocalLobby { get; private set; }
 
     // ---- Users ----
-
-    public static void SetLocalUser(ulong id, string name)
-    {
-        if (id == 0) throw new ArgumentException("A user id cannot be 0", nameof(id));
-        if (LocalLobby != 0) throw new InvalidOperationException("Change the local user before it joins a lobby");
-        LocalId = id;
-        LocalName = name ?? "";
-    }
 
     public static void SetName(ulong id, string name)
     {

@@ -1,14 +1,11 @@
-// Stand-in helper (not a Steamworks API) for the Combat Modes plugin's host here: sets the local user
-// and plays remote users in the in-memory lobby service (join, leave, chat, open a lobby).
+// Stand-in helper (not a Steamworks API) for the Combat Modes plugin's host here: names users and
+// plays remote users in the in-memory lobby service (join, leave, chat, open a lobby).
 using System.Collections.Generic;
 
 namespace Steamworks;
 
 public static class SteamStandIn
 {
-    /// <summary>The local user (default 76561198000000001, "Player"); set it before joining any lobby.</summary>
-    public static void SetLocalUser(ulong id, string name) => LobbyService.SetLocalUser(id, name);
-
     /// <summary>The persona name of a user.</summary>
     public static void SetName(ulong id, string name) => LobbyService.SetName(id, name);
 

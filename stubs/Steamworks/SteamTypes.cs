@@ -1,11 +1,9 @@
 // Stand-in for Steamworks.NET's id types (CSteamID, SteamAPICall_t), written for the Combat Modes
 // plugin's host here.
-using System;
-
 namespace Steamworks;
 
 /// <summary>A Steam id (user or lobby). The default value is Nil.</summary>
-public struct CSteamID : IEquatable<CSteamID>
+public struct CSteamID
 {
     public static readonly CSteamID Nil = new();
 
@@ -19,14 +17,12 @@ public struct CSteamID : IEquatable<CSteamID>
     public static bool operator ==(CSteamID x, CSteamID y) => x.m_SteamID == y.m_SteamID;
     public static bool operator !=(CSteamID x, CSteamID y) => x.m_SteamID != y.m_SteamID;
 
-    public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
-    public override bool Equals(object other) => other is CSteamID id && Equals(id);
+    public override bool Equals(object other) => other is CSteamID id && m_SteamID == id.m_SteamID;
     public override int GetHashCode() => m_SteamID.GetHashCode();
-    public override string ToString() => m_SteamID.ToString();
 }
 
 /// <summary>The handle of an asynchronous call whose result comes through a CallResult.</summary>
-public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
+public struct SteamAPICall_t
 {
     public static readonly SteamAPICall_t Invalid = new(0);
 
@@ -40,8 +36,6 @@ public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
     public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y) => x.m_SteamAPICall == y.m_SteamAPICall;
     public static bool operator !=(SteamAPICall_t x, SteamAPICall_t y) => x.m_SteamAPICall != y.m_SteamAPICall;
 
-    public bool Equals(SteamAPICall_t other) => m_SteamAPICall == other.m_SteamAPICall;
-    public override bool Equals(object other) => other is SteamAPICall_t call && Equals(call);
+    public override bool Equals(object other) => other is SteamAPICall_t call && m_SteamAPICall == call.m_SteamAPICall;
     public override int GetHashCode() => m_SteamAPICall.GetHashCode();
-    public override string ToString() => m_SteamAPICall.ToString();
 }

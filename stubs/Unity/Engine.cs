@@ -44,7 +44,6 @@ public enum CursorLockMode
 public static class Cursor
 {
     public static CursorLockMode lockState { get; set; }
-    public static bool visible { get; set; } = true;
 }
 
 /// <summary>Prints warnings and errors to stdout with their level: <c>[Warning: Unity] message</c>.</summary>

@@ -21,20 +21,16 @@ public class GUIStyle
         alignment = other.alignment;
         fontSize = other.fontSize;
         fontStyle = other.fontStyle;
-        wordWrap = other.wordWrap;
-        richText = other.richText;
     }
 
     public TextAnchor alignment { get; set; }
     public int fontSize { get; set; }
     public FontStyle fontStyle { get; set; }
-    public bool wordWrap { get; set; }
-    public bool richText { get; set; } = true;
 }
 
 public sealed class GUISkin
 {
-    public GUIStyle label { get; } = new() { wordWrap = true };
+    public GUIStyle label { get; } = new();
 }
 
 public static class GUI
@@ -43,7 +39,7 @@ public static class GUI
 
     public static bool enabled { get; set; } = true;
 
-    public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+    public static Matrix4x4 matrix { get; set; }
 
     public static GUISkin skin { get; } = new();
 
@@ -105,7 +101,6 @@ internal static class Imgui
     public static void ResetState()
     {
         GUI.enabled = true;
-        GUI.matrix = Matrix4x4.identity;
     }
 
     public static void Record(string kind, string text) => Lines.Add($"{kind}: {text}");

@@ -63,8 +63,6 @@ public class Object
 
     public override int GetHashCode() => _id;
 
-    public override string ToString() => IsNull(this) ? "null" : $"{name} ({GetType().FullName})";
-
     // ---- Destroy ----
 
     /// <summary>Queued until the end of the frame; outside a frame it is done at once.</summary>

@@ -1,7 +1,6 @@
 // Stand-in for Unity's Quaternion, Mathf and Matrix4x4 (UnityEngine), written for the Combat Modes
 // plugin's host here. Euler angles follow Unity's order: Z, then X, then Y (yaw last).
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
@@ -83,8 +82,6 @@ public struct Quaternion
         Vector3 t = 2f * Vector3.Cross(u, v);
         return v + q.w * t + Vector3.Cross(u, t);
     }
-
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
 }
 
 public static class Mathf
@@ -101,15 +98,8 @@ public static class Mathf
     public static float Cos(float f) => MathF.Cos(f);
 }
 
-/// <summary>Only scale matrices are made here (GUI.matrix), so just the diagonal is kept.</summary>
+/// <summary>Only scale matrices are made here (GUI.matrix), and nothing reads them back, so no element is kept.</summary>
 public struct Matrix4x4
 {
-    public float m00;
-    public float m11;
-    public float m22;
-    public float m33;
-
-    public static Matrix4x4 identity => new() { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-    public static Matrix4x4 Scale(Vector3 v) => new() { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
+    public static Matrix4x4 Scale(Vector3 v) => new();
 }

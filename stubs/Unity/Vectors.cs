@@ -1,10 +1,9 @@
 // Stand-in for Unity's Vector2 and Vector3 (UnityEngine), written for the Combat Modes plugin's host here.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Vector2 : IEquatable<Vector2>
+public struct Vector2
 {
     public float x;
     public float y;
@@ -22,14 +21,9 @@ public struct Vector2 : IEquatable<Vector2>
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-
-    public bool Equals(Vector2 other) => x == other.x && y == other.y;
-    public override bool Equals(object other) => other is Vector2 v && Equals(v);
-    public override int GetHashCode() => HashCode.Combine(x, y);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
-public struct Vector3 : IEquatable<Vector3>
+public struct Vector3
 {
     public float x;
     public float y;
@@ -72,8 +66,6 @@ public struct Vector3 : IEquatable<Vector3>
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-    public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-    public override bool Equals(object other) => other is Vector3 v && Equals(v);
+    public override bool Equals(object other) => other is Vector3 v && x == v.x && y == v.y && z == v.z;
     public override int GetHashCode() => HashCode.Combine(x, y, z);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
 }

@@ -23,9 +23,7 @@ public sealed class KeyControl
     internal bool _pressedThisFrame;
     internal bool _releaseAtFrameEnd;
 
-    internal KeyControl(Key key) => keyCode = key;
-
-    public Key keyCode { get; }
+    internal KeyControl() { }
 
     public bool isPressed => _pressed;
 
@@ -43,7 +41,7 @@ public sealed class Keyboard
     {
         get
         {
-            if (!_keys.TryGetValue(key, out KeyControl control)) _keys[key] = control = new KeyControl(key);
+            if (!_keys.TryGetValue(key, out KeyControl control)) _keys[key] = control = new KeyControl();
             return control;
         }
     }

@@ -8,8 +8,6 @@ namespace UnityEngine.Localization
         public LocaleIdentifier(string code) => Code = code;
 
         public string Code { get; }
-
-        public override string ToString() => Code;
     }
 
     public class Locale : Object

@@ -14,7 +14,6 @@ public enum LoadSceneMode
 /// <summary>One loaded scene instance (a Scene value is a handle to it).</summary>
 internal sealed class SceneData
 {
-    public int Handle;
     public int BuildIndex;
     public bool Loaded = true;
 }
@@ -25,21 +24,15 @@ public struct Scene
 
     internal Scene(SceneData data) => _data = data;
 
-    public int handle => _data?.Handle ?? 0;
-
     public int buildIndex => _data?.BuildIndex ?? -1;
 
     public bool IsValid() => _data != null && _data.Loaded;
 
     internal SceneData Data => _data;
-
-    public override bool Equals(object other) => other is Scene s && s._data == _data;
-    public override int GetHashCode() => handle;
 }
 
 public static class SceneManager
 {
-    private static int _nextHandle;
     private static readonly List<SceneData> Loaded = new();
     private static SceneData _active;
 
@@ -106,5 +99,5 @@ public static class SceneManager
         scene.Loaded = false;
     }
 
-    private static SceneData NewScene(int buildIndex) => new() { Handle = ++_nextHandle, BuildIndex = buildIndex };
+    private static SceneData NewScene(int buildIndex) => new() { BuildIndex = buildIndex };
 }
