@@ -246,7 +246,7 @@ public static class DuelCodec
     }
 
     // -1 = keine Seite, sonst der Zahlenwert der Seite.
-    private static int SideCode(Side? side) => side is { } s ? (int)s : -1;
+    private static string SideCode(Side? side) => (side is { } s ? (int)s : -1).ToString(CultureInfo.InvariantCulture);
     /// <summary>
     /// Every negative code becomes null, but only -1 gets this far after IsSide.
     /// </summary>

@@ -195,11 +195,15 @@ public class ArenaRulesTests
     }
 
     [Fact]
-    public void Leaving_ALiveMatchOfTwoEndsIt_AndTheLastLeaverResetsTheLobbyKeepingTheIsland()
+    public void Leaving_ALiveMatchOfTwoEndsIt_EvenWhilePreparing_AndTheLastLeaverResetsTheLobbyKeepingTheIsland()
     {
         var left = R.Apply(Live(DM, 1, 2), new ArenaLeave(1), 10);
         Assert.Equal((ArenaPhase.Ended, (ulong?)2), (left.Snapshot.Phase, left.Snapshot.Winner));
         Assert.Equal(new ArenaAction[] { new Strip(1), new EndGame(2) }, left.Actions);
+
+        var preparing = R.Apply(Joined(DM, 1, 2), new ArenaStart(), 0).Snapshot;
+        var leftWhilePreparing = R.Apply(preparing, new ArenaLeave(2), 0.5).Snapshot;
+        Assert.Equal((ArenaPhase.Ended, (ulong?)1), (leftWhilePreparing.Phase, leftWhilePreparing.Winner));
 
         var empty = R.Apply(left.Snapshot, new ArenaLeave(2), 11).Snapshot;
         Assert.Equal((ArenaPhase.Lobby, 7, (ulong?)null), (empty.Phase, empty.Island, empty.Winner));

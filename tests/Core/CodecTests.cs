@@ -22,7 +22,7 @@ public class DuelCodecTests
     }
 
     [Fact]
-    public void State_RoundTripsInTheContractFieldOrder()
+    public void State_RoundTripsInTheContractFieldOrder_WhateverTheSendersCulture()
     {
         Assert.Equal(StateText, DuelCodec.Encode(DuelMessage.Of(State)));
 
@@ -30,6 +30,14 @@ public class DuelCodecTests
         Assert.Equal("", error);
         Assert.Equal(MessageKind.State, decoded.Kind);
         Assert.Equal(State, decoded.State);
+
+        // A sender whose culture writes another minus sign still sends "-1" for no side.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        var minus = (System.Globalization.CultureInfo)culture.Clone();
+        minus.NumberFormat.NegativeSign = "\u2212";
+        System.Globalization.CultureInfo.CurrentCulture = minus;
+        try { Assert.Equal(StateText, DuelCodec.Encode(DuelMessage.Of(State))); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Theory]

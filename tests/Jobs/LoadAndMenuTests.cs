@@ -22,7 +22,7 @@ public class LoadAndMenuTests : JobTest
     }
 
     [Fact]
-    public void MenuEntry_OpensTheNativeMenu_AndBacksOut()
+    public void MenuEntry_OpensTheNativeMenu_AndBacksOut_AlsoAfterTheMenuIsReloaded()
     {
         var menu = Run("screen");
         Assert.Contains("native button: Combat Modes\n  native button: Quit", menu);
@@ -35,6 +35,15 @@ public class LoadAndMenuTests : JobTest
         Assert.Contains("native button: Invite friends\n  native button: Quick match\n  native button: Back", launch);
 
         Assert.Contains("native button: 1v1 Duel", Run("key Escape", "screen"));
+        Assert.Contains("native button: Play", Run("click Back", "screen"));
+
+        // The menu scene is loaded anew: the screen uses the new menu's panels.
+        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+        GameHost.Boot();
+        Run("wait 6");
+        var reloaded = Run("click Combat Modes", "screen");
+        Assert.Contains("native button: Free-for-all", reloaded);
+        Assert.DoesNotContain("native button: Play", reloaded);
         Assert.Contains("native button: Play", Run("click Back", "screen"));
     }
 

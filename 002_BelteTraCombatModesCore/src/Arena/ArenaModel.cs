@@ -29,7 +29,7 @@ namespace BelteTra.CombatModes.Core.Arena
         /// <summary>
         /// Lobby is the only phase shown here that does not count as live.
         /// </summary>
-        public bool IsLive => Phase is ArenaPhase.Countdown or ArenaPhase.Playing or ArenaPhase.Ended;
+        public bool IsLive => Phase is ArenaPhase.Preparing or ArenaPhase.Countdown or ArenaPhase.Playing or ArenaPhase.Ended;
         public ArenaPlayer Find(ulong id) => Players.FirstOrDefault(p => p.SteamId == id);
         public ArenaSnapshot WithPlayer(ArenaPlayer player) =>
             this with { Players = Players.Where(p => p.SteamId != player.SteamId).Append(player).OrderBy(p => p.SteamId).ToList() };

@@ -48,6 +48,8 @@ internal static class GameUiKit
 
     private static bool Locate()
     {
+        // A reloaded menu scene destroys the old canvas's panels; the list is then read again.
+        if (_menuPanels != null && _menuPanels.Any(p => p == null)) _menuPanels = null;
         // With all four widgets found, no further search is made.
         if (_button != null && _text != null && _panel != null && _menuPanels != null) return true;
         // Between tries the last result is reused, so the costly scene search runs at most once
