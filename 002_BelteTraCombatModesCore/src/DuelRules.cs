@@ -44,7 +44,7 @@ public sealed class DuelRules
     // If the other side still has health, the tick that decides "timeout winner" may arrive
     // slightly after the round has already ended, so the death from just before is applied
     // within this window.
-    private const double GraceSeconds = 1.0;
+    private const double GraceSeconds = DuelSettings.DoubleKoWindowSeconds;
 
     /// <summary>
     /// Unhandled or out-of-phase events return the snapshot unchanged with no effect.
@@ -64,7 +64,7 @@ public sealed class DuelRules
             Phase = DuelPhase.Preparing,
             Round = 1,
             Kit = kit,
-            PhaseEndsAt = now + 1.0,
+            PhaseEndsAt = now + DuelSettings.PrepareSeconds,
             Island = IslandPicker.Pick(_settings.Islands, previousIsland, _random)
         };
         return new DuelStep(snap, DuelEffect.PrepareRound);
@@ -125,7 +125,7 @@ public sealed class DuelRules
             LastRoundWinner = winner,
             LastRoundDraw = winner is null,
             RoundDecidedAt = now,
-            PhaseEndsAt = now + 3.0
+            PhaseEndsAt = now + DuelSettings.RoundEndSeconds
         };
         return new DuelStep(snap, DuelEffect.AnnounceRoundResult);
     }
@@ -195,7 +195,7 @@ public sealed class DuelRules
             HostAtSpawnA = !s.HostAtSpawnA,
             LastRoundWinner = null,
             LastRoundDraw = false,
-            PhaseEndsAt = now + 1.0
+            PhaseEndsAt = now + DuelSettings.PrepareSeconds
         };
         return new DuelStep(next, DuelEffect.PrepareRound);
     }

@@ -22,15 +22,15 @@ public static class QuickMatchPolicy
     /// </summary>
     public static ulong? MergeTarget(ulong ownLobby, IEnumerable<OpenLobby> openLobbies, bool arena)
     {
-        // Despite the name, this list keeps every other lobby, higher ids included, so the
-        // populated pick can move us to a higher id; only our own id is removed.
-        var lower = openLobbies.Where(l => l.Id != ownLobby).ToList();
+        // This list keeps every other lobby, higher ids included, so the populated pick can move
+        // us to a higher id; only our own id is removed.
+        var others = openLobbies.Where(l => l.Id != ownLobby).ToList();
         if (arena)
         {
             // Members > 1 skips lobbies holding only their creator. The fullest lobby wins and
             // ties go to the lower id, so every client reading the same list picks the same one.
             // Example: {5: 3 members, 2: 3 members, 9: 1} gives 2.
-            var populated = lower.Where(l => l.Members > 1)
+            var populated = others.Where(l => l.Members > 1)
                 .OrderByDescending(l => l.Members)
                 .ThenBy(l => l.Id)
                 .FirstOrDefault();
@@ -41,7 +41,7 @@ public static class QuickMatchPolicy
 
         // The id-only overload reapplies the below-own-id filter, so this path never returns a
         // higher id.
-        return MergeTarget(ownLobby, lower.Select(l => l.Id));
+        return MergeTarget(ownLobby, others.Select(l => l.Id));
     }
 }
 

@@ -16,7 +16,7 @@ public static class ArenaCodec
     private const int PlayerFieldCount = 5;
 
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    private static readonly string Header = $"HTFCM|{ProtocolVersion}|{MessageKind}|";
+    private static readonly string Header = $"{DuelCodec.Prefix}|{ProtocolVersion}|{MessageKind}|";
 
     public static bool IsArena(string text) => text.StartsWith(Header, System.StringComparison.Ordinal);
 
@@ -25,7 +25,7 @@ public static class ArenaCodec
     /// the decoder rejects the message.
     /// </summary>
     public static string Encode(ArenaWire w) => string.Join("|",
-        "HTFCM",
+        DuelCodec.Prefix,
         ProtocolVersion.ToString(Inv),
         MessageKind,
         ((int)w.Mode).ToString(Inv),
@@ -84,8 +84,8 @@ public static class ArenaCodec
 
         var entries = field.Split(',');
         // More than eight entries fail before any entry is parsed.
-        if (entries.Length > 8)
-            return Fail($"{entries.Length} players, maximum 8", out error);
+        if (entries.Length > ArenaSettings.MaxPlayers)
+            return Fail($"{entries.Length} players, maximum {ArenaSettings.MaxPlayers}", out error);
 
         foreach (var entry in entries)
         {

@@ -5,13 +5,13 @@ using System.Linq;
 namespace BelteTra.CombatModes.Core.Arena
 {
     /// <summary>
-    /// The pure arena machine, Section 4: a deterministic reducer. No game server, no
+    /// The pure arena machine: a deterministic reducer. No game server, no
     /// clock, no randomness of its own - time and randomness arrive as inputs, which
     /// is what lets every rule be tested and no rule depend on the tick rate.
     /// </summary>
     public sealed class ArenaRules
     {
-        /// <summary>With fewer, the round cannot start (Section 14).</summary>
+        /// <summary>With fewer, the round cannot start.</summary>
         public const int MinPlayers = 2;
 
         private readonly ArenaSettings _settings;
@@ -60,7 +60,7 @@ namespace BelteTra.CombatModes.Core.Arena
         private static bool CanStart(ArenaSnapshot s) =>
             s.Phase is ArenaPhase.Lobby or ArenaPhase.Ended && s.Players.Count >= MinPlayers;
 
-        // Preparing is the island ramp of Section 4: the old mesh streams out and the
+        // Preparing is the island ramp: the old mesh streams out and the
         // new one streams in here. The fight does not begin until Countdown ends.
         private ArenaStep Start(ArenaSnapshot s, double now)
         {
@@ -80,7 +80,7 @@ namespace BelteTra.CombatModes.Core.Arena
                 s with
                 {
                     Phase = ArenaPhase.Preparing, Players = cleared, Kit = kit, Island = island,
-                    Winner = null, PhaseEndsAt = now + 1, EndsAt = 0, KitChangesAt = 0,
+                    Winner = null, PhaseEndsAt = now + ArenaSettings.PrepareSeconds, EndsAt = 0, KitChangesAt = 0,
                 },
                 new PrepareIsland(island));
         }
@@ -167,7 +167,7 @@ namespace BelteTra.CombatModes.Core.Arena
         {
             // Eight is the hard cap on players. A duplicate join is ignored, so Join never creates
             // two entries for one id.
-            if (s.Find(id) is not null || s.Players.Count >= 8)
+            if (s.Find(id) is not null || s.Players.Count >= ArenaSettings.MaxPlayers)
             {
                 return Same(s); // already in, or the lobby is full
             }
@@ -255,7 +255,7 @@ namespace BelteTra.CombatModes.Core.Arena
             return won.Kills >= _settings.KillTarget ? End(snap, won.SteamId, actions) : new ArenaStep(snap, actions);
         }
 
-        // Section 3.5: a weapon kill climbs a rung, a knife kill sinks one and doing
+        // A weapon kill climbs a rung, a knife kill sinks one and doing
         // it at the top rung wins the match.
         private ArenaStep GunGameKill(ArenaSnapshot s, ArenaPlayer killer, ArenaPlayer dead, bool knife,
             List<ArenaAction> actions)

@@ -26,10 +26,10 @@ public sealed record ArenaSettings(
     {
         var ws = new List<string>();
         RawArenaSettings def = Defaults;
-        GunGameLadder ladder = GunGameLadder.Parse(raw.Ladder, out string lErr);
+        GunGameLadder ladder = GunGameLadder.Parse(raw.Ladder, out string ladderError);
         if (ladder is null)
         {
-            ws.Add($"Invalid Ladder ({lErr}), using default ladder");
+            ws.Add($"Invalid Ladder ({ladderError}), using default ladder");
             // The default ladder has seven entries and ends with the knife, so parsing it cannot
             // fail and the null-forgiving operator holds.
             ladder = GunGameLadder.Parse(DefaultLadder, out _)!;

@@ -2,7 +2,7 @@ namespace BelteTra.CombatModes.Core.Arena
 {
     /// <summary>
     /// The arena settings as written in the config file, before validation: kits and
-    /// islands travel separately and the ladder is still a string (Section 3.5).
+    /// islands travel separately and the ladder is still a string.
     /// </summary>
     public sealed record RawArenaSettings(
         int KillTarget,
