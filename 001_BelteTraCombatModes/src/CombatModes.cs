@@ -1,7 +1,23 @@
-using System;using System.Collections.Generic;using System.Linq;using BepInEx;using BepInEx.Configuration;using BepInEx.Logging;using HarmonyLib;using BelteTra.CombatModes;using BelteTra.CombatModes.Core;using BelteTra.CombatModes.Core.Arena;using BelteTra.CombatModes.Host;using BelteTra.CombatModes.Net;using BelteTra.CombatModes.Ui;using BelteTra.CombatModes.Ui.Native;using Steamworks;using UnityEngine;using UnityEngine.InputSystem;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using HarmonyLib;
+using BelteTra.CombatModes;
+using BelteTra.CombatModes.Core;
+using BelteTra.CombatModes.Core.Arena;
+using BelteTra.CombatModes.Host;
+using BelteTra.CombatModes.Net;
+using BelteTra.CombatModes.Ui;
+using BelteTra.CombatModes.Ui.Native;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.InputSystem;
 namespace BelteTra.CombatModes
 {
-    [BepInPlugin("htf.combatmodes", "Combat Modes", "2.0.0")]
+    [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     #nullable disable
     public sealed class CombatModesPlugin : BaseUnityPlugin
     {
@@ -17,12 +33,12 @@ namespace BelteTra.CombatModes
 
         private void Awake()
         {
-            Log = base.Logger;
+            Log = Logger;
             // Settings are bound before the compatibility check so the config file always gets
             // every key written, even on an unsupported game version.
-            var (settings, arena, debugKey) = ConfigBinder.Load(base.Config, Log);
+            var (settings, arena, debugKey) = ConfigBinder.Load(Config, Log);
             bool compatible = CompatibilityCheck.Run(Log);
-            GameUiKit.ForceFallback = base.Config.Bind("Debug", "ForceImguiFallback", false, "Show the legacy IMGUI interface (diagnostics)").Value;
+            GameUiKit.ForceFallback = Config.Bind("Debug", "ForceImguiFallback", false, "Show the legacy IMGUI interface (diagnostics)").Value;
             CombatSession.Initialize(settings, arena, debugKey, compatible);
             // One hidden root object owns every component; DontDestroyOnLoad keeps it and its
             // state alive across scene changes between menu and island.
@@ -38,10 +54,10 @@ namespace BelteTra.CombatModes
                 // Patches and gameplay components are installed only when every hooked member
                 // exists; patching a missing method would fail at load or break the game
                 // mid-match.
-                new Harmony("htf.combatmodes").PatchAll(typeof(CombatModesPlugin).Assembly);
+                new Harmony(PluginGuid).PatchAll(typeof(CombatModesPlugin).Assembly);
                 Root.AddComponent<CombatLobby>();
                 Root.AddComponent<CombatChannel>();
-                Root.AddComponent<BelteTra.CombatModes.Host.DuelHost>();
+                Root.AddComponent<DuelHost>();
                 Root.AddComponent<BelteTra.CombatModes.Arena.ArenaHost>();
                 Root.AddComponent<DuelHud>();
                 Root.AddComponent<ArenaHud>();
@@ -314,8 +330,8 @@ namespace BelteTra.CombatModes
                 log.LogWarning(item);
             }
             // The key name is passed on as text; it is resolved against the Input System later.
-            string item2 = config.Bind("Debug", "DebugPositionKey", "F9", "Key that shows your position (Input System key name)").Value;
-            return (Settings: settings, Arena: arena, DebugKey: item2);
+            string debugKey = config.Bind("Debug", "DebugPositionKey", "F9", "Key that shows your position (Input System key name)").Value;
+            return (Settings: settings, Arena: arena, DebugKey: debugKey);
         }
 
         private static DuelSettings LoadDuel(ConfigFile config, ManualLogSource log)
@@ -325,8 +341,8 @@ namespace BelteTra.CombatModes
                   config.Bind("Arena", "ArenaRadius", defaults.ArenaRadius, "Combat zone radius in meters (10-500)").Value, config.Bind("Arena", "IslandIndex", defaults.IslandIndex, "Index of the island used as arena (0-255)").Value,
                   config.Bind("Match", "Kits", defaults.Kits, "Weapon kits: kits separated by ';', items by '+'").Value, config.Bind("Arena", "SpawnA", defaults.SpawnA, "Spawn A 'x,y,z' (vide = automatique)").Value,
                   config.Bind("Arena", "SpawnB", defaults.SpawnB, "Spawn B 'x,y,z' (vide = automatique)").Value, config.Bind("Debug", "DebugSolo", defaults.DebugSolo, "Duel against a fake opponent (development)").Value,
-                  config.Bind("Arena", "IslandRotation", defaults.IslandRotation, "Switch island every round (otherwise IslandIndex only)").Value, config.Bind("Match", "RandomUpgrades", defaults.RandomUpgrades, "Random weapon attachments each round, identical for everyone").Value), out IReadOnlyList<string> warnings2);
-            foreach (string item in warnings2)
+                  config.Bind("Arena", "IslandRotation", defaults.IslandRotation, "Switch island every round (otherwise IslandIndex only)").Value, config.Bind("Match", "RandomUpgrades", defaults.RandomUpgrades, "Random weapon attachments each round, identical for everyone").Value), out IReadOnlyList<string> warnings);
+            foreach (string item in warnings)
             {
                 log.LogWarning(item);
             }
@@ -366,17 +382,17 @@ namespace BelteTra.CombatModes.Ui
             EnsureStyles();
             // The IMGUI layout is authored for a 1080-pixel-tall screen and scaled uniformly. At
             // 1440p the scale is 1.333, and on a 2560-wide screen the logical width is 1920.
-            float num = (float)Screen.height / 1080f;
-            GUI.matrix = Matrix4x4.Scale(new Vector3(num, num, 1f));
-            float num2 = (float)Screen.width / num;
-            DrawNotice(num2);
+            float scale = Screen.height / ReferenceHeight;
+            GUI.matrix = Matrix4x4.Scale(new Vector3(scale, scale, 1f));
+            float width = Screen.width / scale;
+            DrawNotice(width);
             ArenaWire display = CombatSession.ArenaDisplay;
             if (display == null)
             {
-                GUI.Label(new Rect(0f, 40f, num2, 60f), Lang.Text.ConnectingToHost, _top);
+                GUI.Label(new Rect(0f, 40f, width, 60f), Lang.Text.ConnectingToHost, _top);
                 return;
             }
-            DrawPhase(display, num2);
+            DrawPhase(display, width);
         }
 
         private void DrawPhase(ArenaWire w, float width)
@@ -413,7 +429,7 @@ namespace BelteTra.CombatModes.Ui
             // RemainingMs was measured when the packet arrived, so time passed since receipt is
             // subtracted locally. With 30000 ms received 2.5 s ago, this gives 27.5 s. The result
             // can go negative if updates stop.
-            return (double)w.RemainingMs / 1000.0 - (double)(Time.time - CombatSession.ArenaDisplayReceivedAt);
+            return w.RemainingMs / 1000.0 - (Time.time - CombatSession.ArenaDisplayReceivedAt);
         }
 
         private void DrawTop(ArenaWire w, float width)
@@ -425,22 +441,22 @@ namespace BelteTra.CombatModes.Ui
 
         private void DrawLobby(ArenaWire w, float width)
         {
-            float num = width / 2f - 280f;
+            float left = width / 2f - PanelWidth / 2f;
             // The panel height grows by one 34-unit row per player above a 160-unit base. With 4
             // players it is 160 + 4 × 34 = 296.
-            GUI.Box(new Rect(num, 200f, 560f, 160f + (float)w.Players.Count * 34f), GUIContent.none);
-            GUI.Label(new Rect(num, 210f, 560f, 40f), Lang.Text.LobbyTitle(Lang.Text.ModeLabel(w.Mode), w.Players.Count, 8), _top);
+            GUI.Box(new Rect(left, 200f, PanelWidth, 160f + w.Players.Count * RowHeight), GUIContent.none);
+            GUI.Label(new Rect(left, 210f, PanelWidth, 40f), Lang.Text.LobbyTitle(Lang.Text.ModeLabel(w.Mode), w.Players.Count, ArenaSettings.MaxPlayers), _top);
             for (int i = 0; i < w.Players.Count; i++)
             {
-                GUI.Label(new Rect(num, 260f + (float)i * 34f, 560f, 34f), CombatUiState.NameOf(w.Players[i].SteamId), _row);
+                GUI.Label(new Rect(left, 260f + i * RowHeight, PanelWidth, RowHeight), CombatUiState.NameOf(w.Players[i].SteamId), _row);
             }
-            float num2 = 270f + (float)w.Players.Count * 34f;
+            float buttonY = 270f + w.Players.Count * RowHeight;
             if (CombatSession.IsHost)
             {
                 // Start needs at least two players; GUI.enabled is restored right after so later
                 // controls are not greyed out.
-                GUI.enabled = w.Players.Count >= 2;
-                if (GUI.Button(new Rect(num + 40f, num2, 220f, 50f), Lang.Text.Start))
+                GUI.enabled = w.Players.Count >= ArenaRules.MinPlayers;
+                if (GUI.Button(new Rect(left + 40f, buttonY, 220f, 50f), Lang.Text.Start))
                 {
                     CombatActions.Replay();
                 }
@@ -448,9 +464,9 @@ namespace BelteTra.CombatModes.Ui
             }
             else
             {
-                GUI.Label(new Rect(num + 20f, num2, 260f, 50f), Lang.Text.WaitingForHost, _row);
+                GUI.Label(new Rect(left + 20f, buttonY, 260f, 50f), Lang.Text.WaitingForHost, _row);
             }
-            if (GUI.Button(new Rect(num + 560f - 260f, num2, 220f, 50f), Lang.Text.Quit))
+            if (GUI.Button(new Rect(left + PanelWidth - 260f, buttonY, 220f, 50f), Lang.Text.Quit))
             {
                 CombatActions.Quit();
             }
@@ -458,12 +474,12 @@ namespace BelteTra.CombatModes.Ui
 
         private void DrawScoreboard(ArenaWire w, float width, float y)
         {
-            IReadOnlyList<ArenaWirePlayer> readOnlyList = ArenaHudFormatter.Ranking(w);
-            float num = width / 2f - 280f;
-            GUI.Box(new Rect(num, y, 560f, 20f + (float)readOnlyList.Count * 34f), GUIContent.none);
-            for (int i = 0; i < readOnlyList.Count; i++)
+            IReadOnlyList<ArenaWirePlayer> ranking = ArenaHudFormatter.Ranking(w);
+            float left = width / 2f - PanelWidth / 2f;
+            GUI.Box(new Rect(left, y, PanelWidth, 20f + ranking.Count * RowHeight), GUIContent.none);
+            for (int i = 0; i < ranking.Count; i++)
             {
-                GUI.Label(new Rect(num, y + 10f + (float)i * 34f, 560f, 34f), ArenaHudFormatter.Row(Lang.Text, i + 1, readOnlyList[i], w.Mode, CombatUiState.NameOf), _row);
+                GUI.Label(new Rect(left, y + 10f + i * RowHeight, PanelWidth, RowHeight), ArenaHudFormatter.Row(Lang.Text, i + 1, ranking[i], w.Mode, CombatUiState.NameOf), _row);
             }
         }
 
@@ -473,10 +489,10 @@ namespace BelteTra.CombatModes.Ui
             DrawScoreboard(w, width, 220f);
             // This lines up with the scoreboard drawn at 220: its box is 20 + rows × 34 tall, so
             // buttons start 20 below its bottom.
-            float y = 260f + (float)w.Players.Count * 34f;
+            float y = 260f + w.Players.Count * RowHeight;
             if (CombatSession.IsHost)
             {
-                GUI.enabled = w.Players.Count >= 2;
+                GUI.enabled = w.Players.Count >= ArenaRules.MinPlayers;
                 if (GUI.Button(new Rect(width / 2f - 230f, y, 210f, 60f), Lang.Text.PlayAgain))
                 {
                     CombatActions.Replay();
@@ -540,7 +556,7 @@ namespace BelteTra.CombatModes.Ui
             }
             else if (CombatSession.IsHost)
             {
-                BelteTra.CombatModes.Host.DuelHost.Instance?.RequestRematch();
+                DuelHost.Instance?.RequestRematch();
             }
             else
             {
@@ -583,15 +599,15 @@ namespace BelteTra.CombatModes.Ui
         {
             // The cursor is toggled only when the wanted state changes, to avoid calling into the
             // camera every frame.
-            bool flag = CombatUiRules.FreesCursor(screen);
-            if (flag != _cursorFreed)
+            bool free = CombatUiRules.FreesCursor(screen);
+            if (free != _cursorFreed)
             {
-                _cursorFreed = flag;
+                _cursorFreed = free;
                 // Leaving combat (None) is the way back to the menu, which has freed the cursor
                 // itself; only combat screens lock it again.
-                if (screen != CombatScreen.None) PlayerCamera.ToggleMouse(flag);
+                if (screen != CombatScreen.None) PlayerCamera.ToggleMouse(free);
             }
-            else if (flag && Cursor.lockState != CursorLockMode.None)
+            else if (free && Cursor.lockState != CursorLockMode.None)
             {
                 // The game can relock the cursor on its own; while a screen needs it free, it is
                 // forced back.
@@ -606,7 +622,7 @@ namespace BelteTra.CombatModes.Ui
             // covers an inventory that is still being filled in just after spawning.
             if (localAlive && !_wasAlive)
             {
-                _refillUntil = Time.time + 2f;
+                _refillUntil = Time.time + RefillWindow;
             }
             _wasAlive = localAlive;
             if ((screen != CombatScreen.Lobby && screen != CombatScreen.Fight) || Player.LocalPlayer == null)
@@ -615,7 +631,7 @@ namespace BelteTra.CombatModes.Ui
             }
             else if (!(Time.time < _nextRefresh))
             {
-                _nextRefresh = Time.time + 0.5f;
+                _nextRefresh = Time.time + RefreshInterval;
                 try
                 {
                     // In the lobby, ammo is refilled at every refresh; during a fight it is
