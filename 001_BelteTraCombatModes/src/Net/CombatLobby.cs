@@ -51,7 +51,7 @@ namespace BelteTra.CombatModes.Net
         {
             CombatSession.BeginHosting(isPublic ? ELobbyType.k_ELobbyTypePublic : ELobbyType.k_ELobbyTypeFriendsOnly, mode);
             SaveManager.OnServerLoaded();
-            SaveManager.CreateServer("__combatmodes", true, isPublic, Difficulty.NORMAL);
+            SaveManager.CreateServer(CombatSession.SaveName, true, isPublic, Difficulty.NORMAL);
             SteamManager.CreateLobby();
             CombatModesPlugin.Log.LogInfo($"Creating {GameModes.Tag(mode)} lobby (public={isPublic})");
         }

@@ -16,7 +16,7 @@ namespace BelteTra.CombatModes.Patches
 
             // A pending lobby type without the combat save loaded is a stale request, so it is
             // dropped and the game creates its own lobby.
-            if (SaveManager.CurServerSave?.Name != "__combatmodes")
+            if (SaveManager.CurServerSave?.Name != CombatSession.SaveName)
             {
                 CombatSession.Reset();
                 return true;
@@ -74,7 +74,7 @@ namespace BelteTra.CombatModes.Patches
         {
             // The combat save is removed by name each time the list loads, so it never shows up as
             // a server the player can pick.
-            SaveManager.ServerSaves.RemoveAll(s => s.Name == "__combatmodes");
+            SaveManager.ServerSaves.RemoveAll(s => s.Name == CombatSession.SaveName);
         }
     }
 
@@ -85,7 +85,7 @@ namespace BelteTra.CombatModes.Patches
         /// <summary>
         /// Skipping the write keeps the combat save off disk.
         /// </summary>
-        private static bool Prefix() => SaveManager.CurServerSave?.Name != "__combatmodes";
+        private static bool Prefix() => SaveManager.CurServerSave?.Name != CombatSession.SaveName;
     }
 
     /// <summary>
