@@ -65,7 +65,7 @@ namespace BelteTra.CombatModes.Net
         private void RequestOpenLobbies(GameMode mode)
         {
             SteamMatchmaking.AddRequestLobbyListStringFilter(TagKey, TagValue, ELobbyComparison.k_ELobbyComparisonEqual);
-            SteamMatchmaking.AddRequestLobbyListStringFilter(VersionKey, "2.0.0", ELobbyComparison.k_ELobbyComparisonEqual);
+            SteamMatchmaking.AddRequestLobbyListStringFilter(VersionKey, CombatModesPlugin.PluginVersion, ELobbyComparison.k_ELobbyComparisonEqual);
             SteamMatchmaking.AddRequestLobbyListStringFilter(GameVersionKey, Application.version, ELobbyComparison.k_ELobbyComparisonEqual);
             SteamMatchmaking.AddRequestLobbyListStringFilter(ModeKey, GameModes.Tag(mode), ELobbyComparison.k_ELobbyComparisonEqual);
             SteamMatchmaking.AddRequestLobbyListFilterSlotsAvailable(1);
@@ -89,7 +89,7 @@ namespace BelteTra.CombatModes.Net
             var isQuickMatch = CombatSession.PendingLobbyType == ELobbyType.k_ELobbyTypePublic;
             var mode = CombatSession.Mode;
             SteamMatchmaking.SetLobbyData(lobby, TagKey, TagValue);
-            SteamMatchmaking.SetLobbyData(lobby, VersionKey, "2.0.0");
+            SteamMatchmaking.SetLobbyData(lobby, VersionKey, CombatModesPlugin.PluginVersion);
             SteamMatchmaking.SetLobbyData(lobby, ModeKey, GameModes.Tag(mode));
             // The member limit follows the mode, and OnMembersChanged compares against the same
             // value when toggling joinability.
