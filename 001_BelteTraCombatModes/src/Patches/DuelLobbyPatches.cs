@@ -24,7 +24,7 @@ namespace BelteTra.CombatModes.Patches
 
             // The member cap follows the chosen mode; returning false stops the game's own friends
             // lobby from being made.
-            SteamMatchmaking.CreateLobby(type.Value, BelteTra.CombatModes.Core.GameModes.MaxMembers(CombatSession.Mode));
+            SteamMatchmaking.CreateLobby(type.Value, Core.GameModes.MaxMembers(CombatSession.Mode));
             return false;
         }
     }
@@ -44,7 +44,7 @@ namespace BelteTra.CombatModes.Patches
                 CombatSession.Reset();
                 // The session is reset before the notice, and the notice stays up for five
                 // seconds.
-                CombatSession.ShowNotice(Ui.Lang.Text.SteamRefusedLobby, UnityEngine.Time.time, 5f);
+                CombatSession.ShowNotice(Ui.Lang.Text.SteamRefusedLobby, Time.time, 5f);
                 return;
             }
 
