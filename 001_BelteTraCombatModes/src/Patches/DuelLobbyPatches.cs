@@ -16,7 +16,7 @@ namespace BelteTra.CombatModes.Patches
 
             // A pending lobby type without the combat save loaded is a stale request, so it is
             // dropped and the game creates its own lobby.
-            if (SaveManager.CurServerSave?.Name != "__combatmodes")
+            if (SaveManager.CurServerSave?.Name != CombatSession.SaveName)
             {
                 CombatSession.Reset();
                 return true;
@@ -24,7 +24,7 @@ namespace BelteTra.CombatModes.Patches
 
             // The member cap follows the chosen mode; returning false stops the game's own friends
             // lobby from being made.
-            SteamMatchmaking.CreateLobby(type.Value, BelteTra.CombatModes.Core.GameModes.MaxMembers(CombatSession.Mode));
+            SteamMatchmaking.CreateLobby(type.Value, Core.GameModes.MaxMembers(CombatSession.Mode));
             return false;
         }
     }
@@ -44,7 +44,7 @@ namespace BelteTra.CombatModes.Patches
                 CombatSession.Reset();
                 // The session is reset before the notice, and the notice stays up for five
                 // seconds.
-                CombatSession.ShowNotice(Ui.Lang.Text.SteamRefusedLobby, UnityEngine.Time.time, 5f);
+                CombatSession.ShowNotice(Ui.Lang.Text.SteamRefusedLobby, Time.time, 5f);
                 return;
             }
 
@@ -74,7 +74,7 @@ namespace BelteTra.CombatModes.Patches
         {
             // The combat save is removed by name each time the list loads, so it never shows up as
             // a server the player can pick.
-            SaveManager.ServerSaves.RemoveAll(s => s.Name == "__combatmodes");
+            SaveManager.ServerSaves.RemoveAll(s => s.Name == CombatSession.SaveName);
         }
     }
 
@@ -85,7 +85,7 @@ namespace BelteTra.CombatModes.Patches
         /// <summary>
         /// Skipping the write keeps the combat save off disk.
         /// </summary>
-        private static bool Prefix() => SaveManager.CurServerSave?.Name != "__combatmodes";
+        private static bool Prefix() => SaveManager.CurServerSave?.Name != CombatSession.SaveName;
     }
 
     /// <summary>
