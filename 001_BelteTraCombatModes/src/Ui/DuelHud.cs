@@ -18,7 +18,7 @@ internal sealed class DuelHud : MonoBehaviour
     void OnGUI()
     {
         // Native combat UI active: never draw IMGUI on top of it.
-        if (BelteTra.CombatModes.Ui.Native.GameUiKit.HudReady) return;
+        if (GameUiKit.HudReady) return;
         // Only a duel is drawn here; the arena has no IMGUI fallback in this class.
         if (!CombatSession.IsDuelLobby || CombatSession.Mode != GameMode.Duel) return;
         EnsureStyles();
