@@ -111,7 +111,7 @@ internal sealed class EndScreen : NativeScreen
         }
 
         // Replay is only enabled while at least two players remain.
-        AddReplay(panel, arena.Players.Count >= 2);
+        AddReplay(panel, arena.Players.Count >= ArenaRules.MinPlayers);
         GameUiKit.Fit(GameUiKit.Button(panel, Lang.Text.Quit, CombatActions.Quit), 64f);
     }
 

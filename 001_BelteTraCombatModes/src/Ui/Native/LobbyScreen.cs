@@ -77,10 +77,10 @@ namespace BelteTra.CombatModes.Ui.Native
             int players = CombatSession.ArenaDisplay?.Players.Count ?? 0;
             // The roster shows the current count against a cap of 8; an arena not yet received
             // counts as zero players.
-            return Lang.Text.LobbyTitle(Lang.Text.ModeLabel(CombatSession.Mode), players, 8);
+            return Lang.Text.LobbyTitle(Lang.Text.ModeLabel(CombatSession.Mode), players, ArenaSettings.MaxPlayers);
         }
 
-        private static bool CanStart() => (CombatSession.ArenaDisplay?.Players.Count ?? 0) >= 2;
+        private static bool CanStart() => (CombatSession.ArenaDisplay?.Players.Count ?? 0) >= ArenaRules.MinPlayers;
 
         private static IReadOnlyList<string> Names()
         {
