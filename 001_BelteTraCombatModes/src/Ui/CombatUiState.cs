@@ -1,4 +1,5 @@
 using System.Linq;
+using BelteTra.CombatModes.Arena;
 using BelteTra.CombatModes.Core;
 using BelteTra.CombatModes.Core.Arena;
 using BelteTra.CombatModes.Net;
@@ -45,7 +46,7 @@ internal static class CombatUiState
     public static string NameOf(ulong id)
     {
         // Id 1 is reserved for the arena bot, which has no Steam persona to look up.
-        if (id == 1ul) return Lang.Text.Bot; // the arena bot
+        if (id == ArenaHost.BotId) return Lang.Text.Bot; // the arena bot
         return id == LocalId
             ? SteamFriends.GetPersonaName()
             : SteamFriends.GetFriendPersonaName(new CSteamID(id));
