@@ -15,8 +15,7 @@ namespace BelteTra.CombatModes.Ui.Native
         {
             // The scoreboard only opens during the fight itself, never in the lobby or result
             // screens.
-            bool inCombat = screen == CombatScreen.Fight;
-            return inCombat && TabHeld();
+            return screen == CombatScreen.Fight && TabHeld();
         }
 
         private static bool TabHeld()
