@@ -46,7 +46,7 @@ namespace BelteTra.CombatModes.Ui.Native
             Transform panel = GameUiKit.Panel(layer, new Vector2(720f, 130f + rows.Count * RowHeight)).transform;
 
             string title = CombatUiState.IsDuel ? Lang.Text.DuelTitle : Lang.Text.Scoreboard;
-            GameUiKit.Fit(GameUiKit.Label(panel, title, RowHeight, GameUiKit.TextColor), 60f);
+            GameUiKit.Fit(GameUiKit.Label(panel, title, 40f, GameUiKit.TextColor), 60f);
 
             foreach ((string text, Color color) in rows)
             {
