@@ -86,12 +86,12 @@ internal sealed class CombatHud : NativeScreen
         _top.text = HudFormatter.ScoreLine(wire, side, CombatUiState.NameOf(CombatUiState.LocalId), CombatUiState.OpponentName);
         _sub.text = Lang.Text.RoundClockKit(wire.Round, HudFormatter.Clock(CombatUiState.Remaining()), wire.KitName);
 
-        // Banners fire only on a phase change, so one Point phase shows the banner once however
+        // Banners fire only on a phase change, so one RoundEnd phase shows the banner once however
         // many wires arrive.
         if (wire.Phase == _lastDuelPhase) return;
         if (wire.Phase == DuelPhase.RoundEnd)
             ShowBanner(HudFormatter.RoundBanner(Lang.Text, wire, side), HudFormatter.RoundTone(wire, side));
-        // GO only after a countdown, not when Playing follows some other phase.
+        // GO only after a countdown, not when Fighting follows some other phase.
         if (wire.Phase == DuelPhase.Fighting && _lastDuelPhase == DuelPhase.Countdown)
             ShowBanner(Lang.Text.Go, BannerTone.Neutral);
         _lastDuelPhase = wire.Phase;
