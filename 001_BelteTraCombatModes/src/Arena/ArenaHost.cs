@@ -186,7 +186,7 @@ internal sealed class ArenaHost : MonoBehaviour
             _firstSeen[player.SteamID] = Time.time;
             return;
         }
-        if (Time.time - first < 5d) return;
+        if (Time.time - first < DuelSettings.HelloTimeoutSeconds) return;
 
         CombatModesPlugin.Log.LogWarning($"{player.SteamName} does not have the mod, kicking");
         CombatSession.ShowNotice(Text.PlayerWithoutMod(player.SteamName), Time.time, 5);

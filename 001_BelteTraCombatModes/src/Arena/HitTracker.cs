@@ -40,7 +40,7 @@ internal static class HitTracker
         LastHits.Remove(victim);
         // Only a hit within 10 s of the death counts; e.g. hit at 100, death at 111 is recorded as
         // a plain death.
-        return now - hit.At <= 10d ? hit : null;
+        return now - hit.At <= Core.Arena.ArenaSettings.KillCreditSeconds ? hit : null;
     }
 
     public static void Clear() => LastHits.Clear();

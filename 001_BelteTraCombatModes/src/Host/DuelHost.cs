@@ -131,7 +131,7 @@ namespace BelteTra.CombatModes.Host
             }
             if (_guestSeenAt < 0f) _guestSeenAt = Time.time;
             if (_helloFrom == guest.SteamID) return;
-            if (Time.time - _guestSeenAt < 5d) return;
+            if (Time.time - _guestSeenAt < DuelSettings.HelloTimeoutSeconds) return;
             CombatModesPlugin.Log.LogWarning(guest.SteamName + " does not have the duel mod, kicking");
             CombatSession.ShowNotice(Text.OpponentWithoutMod, Time.time, 5f);
             ConnectionManager.Instance.KickSteamUserIfConnected(new CSteamID(guest.SteamID));
