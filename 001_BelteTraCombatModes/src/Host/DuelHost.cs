@@ -337,13 +337,13 @@ namespace BelteTra.CombatModes.Host
         /// Each step is isolated, so one failing action, such as a kit for one side, does not stop
         /// the actions after it.
         /// </summary>
-        private static void Guarded(string what, System.Action action)
+        private static void Guarded(string what, Action action)
         {
             try
             {
                 action();
             }
-            catch (System.Exception exception)
+            catch (Exception exception)
             {
                 // A game action failing must never take the whole game down with it.
                 CombatModesPlugin.Log.LogError($"Failed ({what}) : {exception}");

@@ -125,7 +125,7 @@ internal static class GameActions
             }
 
             // SetSyncedHolder rattache l'objet au joueur avant le spawn réseau.
-            var item = UnityEngine.Object.Instantiate(
+            var item = Object.Instantiate(
                 source,
                 p.CamObject.position + p.CamObject.forward,
                 Quaternion.identity);

@@ -63,7 +63,7 @@ internal static class Preflight
         return true;
     }
 
-    private static bool TryKits(DuelSettings settings, out System.Collections.Generic.IReadOnlyList<Kit> kits,
+    private static bool TryKits(DuelSettings settings, out IReadOnlyList<Kit> kits,
         out string error)
     {
         kits = KitFilter.KeepAvailable(settings.Kits, GameActions.ItemExists, out var unknown);
@@ -85,7 +85,7 @@ internal static class Preflight
 
     /// <summary>L'île choisie doit être une île principale ; la rotation prend toutes les îles
     /// principales.</summary>
-    private static (int Island, System.Collections.Generic.IReadOnlyList<int> Islands) ValidIslands(
+    private static (int Island, IReadOnlyList<int> Islands) ValidIslands(
         DuelSettings settings)
     {
         var island = settings.IslandIndex;
