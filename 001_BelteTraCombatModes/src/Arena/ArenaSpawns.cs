@@ -65,9 +65,9 @@ internal sealed class ArenaSpawns
             .Where(p => p != null && p != self)
             .Select(p => GameActions.ToNumerics(p.Transform.position))
             .Concat(_recent.Select(r => r.Spot)).ToList();
-        var at = _points[SpawnPicker.Farthest(_points, others)];
-        _recent.Add((at, now));
-        return new SpawnPoint(at, ArenaGeometry.YawTowards(at, _center));
+        var spot = _points[SpawnPicker.Farthest(_points, others)];
+        _recent.Add((spot, now));
+        return new SpawnPoint(spot, ArenaGeometry.YawTowards(spot, _center));
     }
 
     /// <summary>

@@ -101,21 +101,21 @@ internal static class WeaponUpgrades
         // Unity appends "(Clone)" to instantiated objects; it is removed so the panel shows the
         // plain item name.
         var name = item.name.Replace("(Clone)", "").Trim();
-        var items = new List<string>();
+        var details = new List<string>();
 
         if (item is Melee melee && melee.SharpnessIndex > 0)
         {
-            items = items.Append(Ui.Lang.Text.Sharpness(melee.SharpnessIndex)).ToList();
+            details.Add(Ui.Lang.Text.Sharpness(melee.SharpnessIndex));
         }
 
         if (item is Weapon weapon && weapon.Attachments is { } attachments)
         {
-            items.AddRange(DescribeAttachments(attachments));
+            details.AddRange(DescribeAttachments(attachments));
         }
 
-        return items.Count == 0
+        return details.Count == 0
             ? $"{name} ({Ui.Lang.Text.Bare})"
-            : $"{name} : {string.Join(", ", items)}";
+            : $"{name} : {string.Join(", ", details)}";
     }
 
     private static IEnumerable<string> DescribeAttachments(Attachments attachments)
