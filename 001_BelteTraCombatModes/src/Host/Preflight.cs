@@ -92,7 +92,7 @@ internal static class Preflight
         if (!GameActions.IsMainIsland(island))
         {
             CombatModesPlugin.Log.LogWarning(
-                $"IslandIndex={island} is not a main island, using island {0}");
+                $"IslandIndex={island} is not a main island, using island 0");
             // Island 0 is used as the fallback without asking whether it is itself a main island.
             island = 0;
         }
