@@ -8,7 +8,7 @@ namespace BelteTra.CombatModes.Host;
 internal sealed class LoadoutCache
 {
     private readonly Dictionary<string, Loadout> _loadouts = new();
-    private readonly SystemRandomSource _random = new(new System.Random());
+    private readonly SystemRandomSource _random = new(new Random());
 
     public void Clear() => _loadouts.Clear();
 
