@@ -131,7 +131,7 @@ namespace BelteTra.CombatModes.Host
             }
             if (_guestSeenAt < 0f) _guestSeenAt = Time.time;
             if (_helloFrom == guest.SteamID) return;
-            if (Time.time - _guestSeenAt < 5d) return;
+            if (Time.time - _guestSeenAt < DuelSettings.HelloTimeoutSeconds) return;
             CombatModesPlugin.Log.LogWarning(guest.SteamName + " does not have the duel mod, kicking");
             CombatSession.ShowNotice(Text.OpponentWithoutMod, Time.time, 5f);
             ConnectionManager.Instance.KickSteamUserIfConnected(new CSteamID(guest.SteamID));
@@ -337,13 +337,13 @@ namespace BelteTra.CombatModes.Host
         /// Each step is isolated, so one failing action, such as a kit for one side, does not stop
         /// the actions after it.
         /// </summary>
-        private static void Guarded(string what, System.Action action)
+        private static void Guarded(string what, Action action)
         {
             try
             {
                 action();
             }
-            catch (System.Exception exception)
+            catch (Exception exception)
             {
                 // A game action failing must never take the whole game down with it.
                 CombatModesPlugin.Log.LogError($"Failed ({what}) : {exception}");
