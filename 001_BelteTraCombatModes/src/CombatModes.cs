@@ -43,7 +43,7 @@ namespace BelteTra.CombatModes
             // One hidden root object owns every component; DontDestroyOnLoad keeps it and its
             // state alive across scene changes between menu and island.
             Root = new GameObject("BelteTra.CombatModes");
-            UnityEngine.Object.DontDestroyOnLoad(Root);
+            Object.DontDestroyOnLoad(Root);
             // HideAndDontSave keeps the root out of the hierarchy and out of scene saves, and
             // stops scene unloads from destroying it.
             Root.hideFlags = HideFlags.HideAndDontSave;
